@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+
+namespace TalvaBex.DataCompression
+{
+    /// <summary>
+    ///     Compress and Decompress data using Deflate stream
+    /// </summary>
+    public class DeflateCompression
+    {
+        #region Static methods
+
+        /// <summary>
+        /// Returns an empty array on any failure, so callers cannot tell a failure apart from empty
+        /// output.
+        /// </summary>
+        public static byte[] CompressData(byte[] data)
+        {
+            var arrOut = Array.Empty<byte>();
+            var msi = new MemoryStream();
+            try
+            {
+                // leaveOpen is true, so closing the deflate stream flushes the final block while
+                // msi stays readable for ToArray.
+                var deflateStream = new DeflateStream(msi, CompressionMode.Compress, true);
+                deflateStream.Write(data, 0, data.Length);
+                deflateStream.Close();
+                arrOut = msi.ToArray();
+            }
+            catch
+            {
+
+            }
+            finally
+            {
+                if (msi != null)
+                {
+                    msi.Close();
+                    msi.Dispose();
+                }
+            }
+
+            return arrOut;
+        }
+
+        public static byte[] DecompressData(byte[] data)
+        {
+            var arrOut = Array.Empty<byte>();
+            if (data == null) return arrOut;
+            var msi = new MemoryStream();
+            DeflateStream deflateStream = null;
+            msi.Write(data, 0, data.Length);
+            msi.Position = 0;
+            try
+            {
+                deflateStream = new DeflateStream(msi, CompressionMode.Decompress);
+                // The starting buffer is the input length plus 10240 bytes; ReadAllBytesFromStream
+                // enlarges it when the data does not fit.
+                var dataBuffer = new byte[data.Length + 10240];
+                var readDataLength = ReadAllBytesFromStream(deflateStream, ref dataBuffer);
+                var i = readDataLength;
+                arrOut = new byte[readDataLength];
+                Array.Copy(dataBuffer, 0, arrOut, 0, readDataLength);
+                deflateStream.Close();
+            }
+            catch
+            {
+            }
+            finally
+            {
+                if (msi != null)
+                {
+                    msi.Close();
+                    msi.Dispose();
+                }
+
+                if (deflateStream != null)
+                {
+                    deflateStream.Close();
+                    deflateStream.Dispose();
+                }
+            }
+
+            return arrOut;
+        }
+        /// <summary>
+        /// Reads in 1024-byte chunks until Read returns 0, and grows the buffer by 2048 whenever
+        /// fewer than 1024 bytes stay free past totalCount. The return value, not buffer.Length, is
+        /// the number of valid bytes.
+        /// </summary>
+        public static int ReadAllBytesFromStream(Stream stream, ref byte[] buffer)
+        {
+            var offset = 0;
+            var totalCount = 0;
+            while (true)
+            {
+                if (buffer.Length < 1024 + totalCount)
+                {
+                    Array.Resize(ref buffer, buffer.Length + 2048);
+                }
+
+                var bytesRead = stream.Read(buffer, offset, 1024);
+                if (bytesRead == 0) break;
+                offset += bytesRead;
+                totalCount += bytesRead;
+            }
+            return totalCount;
+        }
+
+        #endregion
+    }
+}

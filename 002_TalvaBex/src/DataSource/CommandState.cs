@@ -1,0 +1,12 @@
+namespace TalvaBex.DataSource
+{
+    /// <summary>
+    /// Lifecycle of a command: created, sent and waiting, then finished.
+    /// </summary>
+    public enum CommandState
+    {
+        Created,
+        WaitingResponse,
+        Finished
+    }
+}

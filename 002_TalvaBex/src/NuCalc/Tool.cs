@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+
+namespace NuCalc
+{
+    /// <summary>
+    /// A static class for useful functions.
+    /// </summary>
+    public static class Tool
+    {
+        public static vect[] ReadCSV(string infile)
+        {
+            StreamReader stream = new StreamReader(infile); // Stream
+            List<vect> vs = new List<vect>();
+            while(!stream.EndOfStream)
+            {
+                // Spaces are stripped before the '#' check, so "  # note" is also skipped as a
+                // comment.
+                string row = stream.ReadLine().Replace(" ", ""); // Reading by row.
+                if (row.StartsWith("#")) continue;  // Checking if the row is a comment row or not.
+                // Removing empty entries drops blank lines entirely and turns "1,,2" into two
+                // values.
+                string[] str = row.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries); //Splitting the string.
+                if(str.Length>=1)
+                {
+                    vect v = new vect(str.Length); // Creating a new vector.
+                    for(int i=0; i<str.Length; i++)
+                    {
+                        // Parsing uses the current culture and throws FormatException on
+                        // non-numeric text. The imaginary part is always zero.
+                        v[i] = new System.Numerics.Complex(double.Parse(str[i]), 0);
+                    }
+                    vs.Add(v); // Add to a list.
+                }
+            }
+            stream.Close();
+            return vs.ToArray();
+        }
+    }
+}

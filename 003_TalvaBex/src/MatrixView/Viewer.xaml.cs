@@ -1,0 +1,190 @@
+using NumericUpDown;
+using NuCalc;
+using System;
+using System.Data;
+using System.Numerics;
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Win32;
+
+namespace MatrixView
+{
+    /// <summary>
+    /// Viewer.xaml の相互作用ロジック
+    /// </summary>
+    public partial class Viewer : UserControl
+    {
+        public Viewer()
+        {
+            InitializeComponent();
+            matrix mat = new matrix(nudRow.Value, nudCol.Value, false);
+            // The handlers are attached after the first matrix is built, and SetMatrix then shows
+            // it.
+            nudRow.ValueChanged += this.NudRow_ValueChanged;
+            nudCol.ValueChanged += this.NudCol_ValueChanged;
+            SetMatrix(mat);
+        }
+
+        private void NudCol_ValueChanged()
+        {
+            matrix mat = new matrix(nudRow.Value, nudCol.Value, false);
+            SetMatrix(mat);
+        }
+
+        private void NudRow_ValueChanged()
+        {
+            matrix mat = new matrix(nudRow.Value, nudCol.Value, false);
+            SetMatrix(mat);
+        }
+
+        DataTable dt { get; set; }
+
+        public matrix GetMatrix()
+        {
+            matrix mat = new matrix(nudRow.Value, nudCol.Value, false);
+            for (int i = 0; i < mat.row_size; i++)
+            {
+                for (int j = 0; j < mat.col_size; j++)
+                {
+                    // Column 0 of the table holds the row index, so matrix column j is read from
+                    // table column j + 1.
+                    mat[i, j] = (Complex)dt.Rows[i][j + 1];
+                }
+            }
+            return mat;
+        }
+
+        public void SetMatrix(matrix Mat)
+        {
+
+            dt = new DataTable();
+            dt.Columns.Add("row", typeof(int));
+            // If Mat is null, the comparisons are false and the table keeps only the "row" column.
+            for (int i = 0; i < Mat?.col_size; i++)
+            {
+                dt.Columns.Add(i.ToString(), typeof(Complex));
+            }
+            for (int i = 0; i < Mat?.row_size; i++)
+            {
+                DataRow dr = dt.NewRow();
+                dr["row"] = i;
+                for (int j = 0; j < Mat?.col_size; j++)
+                {
+                    dr[j.ToString()] = Mat?[i, j];
+                }
+                dt.Rows.Add(dr);
+            }
+            dg.DataContext = dt;
+            // The handler is attached after the rows are filled, so the initial Complex values are
+            // not passed through the string parser.
+            dt.ColumnChanging += this.Dt_ColumnChanging;
+        }
+
+        private void Dt_ColumnChanging(object? sender, DataColumnChangeEventArgs e)
+        {
+            // A null proposed value is left unchanged.
+            if (e.ProposedValue is null) return;
+            try
+            {
+                // For "(1.5, -2)" this gives "1.5" and " -2", which becomes Complex(1.5, -2). Any
+                // parts after the second are ignored.
+                string[] sa = ((string)e.ProposedValue).Replace("(", "").Replace(")", "").Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                double a = double.Parse(sa[0]);
+                double ni = double.Parse(sa[1]);
+                e.ProposedValue = new Complex(a, ni);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+
+        #region プロパティ
+
+        public int RowSize
+        {
+            get { return nudRow.Value; }
+        }
+        public int ColSize
+        {
+            get { return nudCol.Value; }
+        }
+        #endregion
+
+        #region Button
+        private void btTranspose_Click(object sender, RoutedEventArgs e)
+        {
+            // Read the grid before swapping the sizes, because GetMatrix sizes its result from the
+            // two NUD values.
+            matrix mat = GetMatrix();
+            mat.transposed = !mat.transposed;
+            int c = nudCol.Value;
+            // Each assignment fires ValueChanged, which rebuilds an empty grid, so SetMatrix must
+            // run last to show the transposed values.
+            nudCol.Value = nudRow.Value;
+            nudRow.Value = c;
+            SetMatrix(mat);
+        }
+        private void btClear_Click(object sender, RoutedEventArgs e)
+        {
+            matrix mat = new matrix(1, 1, false);
+            nudCol.Value = 1;
+            nudRow.Value = 1;
+            SetMatrix(mat);
+        }
+        #endregion
+
+        private void miSave_Click(object sender, RoutedEventArgs e)
+        {
+            var sfd = new SaveFileDialog();
+            if (sfd.ShowDialog() != true) return;
+            matrix.Save(GetMatrix(), sfd.FileName, "");
+        }
+
+        private void miOpen_Click(object sender, RoutedEventArgs e)
+        {
+            var ofd = new OpenFileDialog();
+            if (ofd.ShowDialog() != true) return;
+            try
+            {
+                matrix tmp = matrix.Load(ofd.FileName);
+                // These assignments each rebuild an empty grid through ValueChanged, so the loaded
+                // matrix is shown only by the SetMatrix call that follows.
+                nudCol.Value = tmp.col_size;
+                nudRow.Value = tmp.row_size;
+                SetMatrix(tmp);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void dg_Drop(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            {
+                try
+                {
+                    // Only the first of several dropped files is opened.
+                    matrix tmp = matrix.Load(((string[])e.Data.GetData(DataFormats.FileDrop))[0]);
+                    nudCol.Value = tmp.col_size;
+                    nudRow.Value = tmp.row_size;
+                    SetMatrix(tmp);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
+            }
+        }
+
+        private void dg_DragEnter(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+                e.Effects = DragDropEffects.Copy;
+            e.Handled = true;
+        }
+    }
+}
