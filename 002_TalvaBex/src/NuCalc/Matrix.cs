@@ -321,8 +321,8 @@ namespace NuCalc
 
         /// <summary>
         /// For a nonsingular matrix, the determinant equals the product of all row-balancing,
-        /// column-balancing and pivot factors. Row and column swaps would flip the sign, and that
-        /// sign is not applied in this product.
+        /// column-balancing and pivot factors, with the sign flipped once for each row or column
+        /// swap that the pivot search made.
         /// </summary>
         public static Complex Determinant(matrix x)
         {
@@ -347,6 +347,8 @@ namespace NuCalc
                 p *= r.bret.row_bret[i].coef;
                 p *= r.bret.col_bret[i].coef;
                 p *= r.pret[i].coef;
+                if (r.pret[i].index.row != i) p = -p;
+                if (r.pret[i].index.col != i) p = -p;
             }
             return p;
         }
