@@ -146,10 +146,11 @@ namespace TalvaBex.Calibration
                 {
                     for (int j = 0; j < state.Heigth; j++)
                     {
-                        if (state[j, i] >= 0x0000FFFF) bytesPersValue = 4;
-                        // This break runs after the first row of every column, so only cells with
-                        // j = 0 are checked.
-                        break;
+                        if (state[j, i] >= 0x0000FFFF)
+                        {
+                            bytesPersValue = 4;
+                            break;
+                        }
                     }
                 }
             }

@@ -92,10 +92,8 @@ namespace TalvaBex.Helpers
                     float interpolationX = ax - x1;
 
                     var x0 = x1 > 0 ? x1 - 1 : x1;
-                    // Columns clamp one step earlier than rows do; the last columns repeat
-                    // neighbours before the edge.
-                    var x2 = x1 < maxX - 2 ? x1 + 1 : x1;
-                    var x3 = x2 < maxX - 3 ? x2 + 1 : x2;
+                    var x2 = x1 < maxX - 1 ? x1 + 1 : x1;
+                    var x3 = x2 < maxX - 1 ? x2 + 1 : x2;
 
                     var zInterpolatedX0 = InterpolateCubic(data[x0, y0], data[x0, y1], data[x0, y2], data[x0, y3], interpolationY);
                     var zInterpolatedX1 = InterpolateCubic(data[x1, y0], data[x1, y1], data[x1, y2], data[x1, y3], interpolationY);

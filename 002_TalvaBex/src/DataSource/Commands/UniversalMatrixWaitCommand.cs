@@ -29,8 +29,7 @@ namespace TalvaBex.DataSource.Commands
 
                 byte[] batteryBytes = new byte[2];
                 Array.Copy(data, 1, batteryBytes, 0, 2);
-                // The two battery bytes are read through GetInt32 from a 2-byte buffer.
-                int batteryValue = ProtocolHelper.GetInt32(batteryBytes, 0);
+                int batteryValue = ProtocolHelper.GetUInt16(batteryBytes, 0);
 
                 byte[] frgData = new byte[data.Length - 2];
                 uint crc16 = ProtocolHelper.GetUInt16(data, data.Length - 2);
