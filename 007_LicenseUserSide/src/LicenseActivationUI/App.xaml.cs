@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace LicenseActivationUI;
+
+public partial class App : Application {
+}
