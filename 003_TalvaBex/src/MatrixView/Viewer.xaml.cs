@@ -62,7 +62,9 @@ namespace MatrixView
             // If Mat is null, the comparisons are false and the table keeps only the "row" column.
             for (int i = 0; i < Mat?.col_size; i++)
             {
-                dt.Columns.Add(i.ToString(), typeof(Complex));
+                // Typed as object so that an edited cell reaches Dt_ColumnChanging as text: WPF
+                // binding has no converter from string to Complex.
+                dt.Columns.Add(i.ToString(), typeof(object));
             }
             for (int i = 0; i < Mat?.row_size; i++)
             {
