@@ -96,6 +96,9 @@ namespace Tests.NuCalc
             Matlib.GramSchmidt gs = Matlib.GramSchmidtLaw(Of(R(1, 2), R(0, 0)));
             Near(0, gs.R[1, 1]);
             Near(0, gs.qs[1].norm);
+            gs = Matlib.GramSchmidtLaw(Of(R(0, 1), R(0, 0)));
+            Near(0, gs.qs[0].norm);
+            Near(Of(R(1), R(0)), (matrix)gs.qs[1]);
         }
 
         [Fact]
@@ -107,6 +110,11 @@ namespace Tests.NuCalc
             Near(Of(R(7), R(-5), R(0)), h * (matrix)x);
             Near(matrix.UnitMatrix(3), h * h);
             Assert.Throws<materr>(() => Matlib.Householder(3, x));
+            // A zero entry on the axis, and a tail that is zero throughout.
+            vect z = new vect(2);
+            z[1] = 3;
+            Near(Of(R(-3), R(0)), Matlib.Householder(0, z) * (matrix)z);
+            Near(matrix.UnitMatrix(2), Matlib.Householder(0, new vect(2)));
         }
 
         [Fact]
@@ -133,16 +141,32 @@ namespace Tests.NuCalc
             Near(9, eigen.Aggregate(Complex.Zero, (s, c) => s + c), 1e-6);
         }
 
+        private static void AreEigenvalues(double[] want, Complex[] eigen)
+        {
+            double[] got = eigen.Select(c => c.Real).OrderBy(d => d).ToArray();
+            Assert.Equal(want.Length, got.Length);
+            for (int i = 0; i < want.Length; i++) Near(want[i], got[i], 1e-6);
+        }
+
         [Fact]
         public void QRAlgorithm_FindsEigenvalues()
         {
             AreSymmetricEigenvalues(Matlib.QRAlgorithm(Symmetric, 50));
+            // Triangular: each corner already is an eigenvalue.
+            AreEigenvalues(new double[] { 1, 3 }, Matlib.QRAlgorithm(Of(R(1, 2), R(0, 3)), 50));
+            AreEigenvalues(new double[] { 1, 2, 3 }, Matlib.QRAlgorithm(Of(R(1, 0, 0), R(2, 2, 0), R(4, 5, 3)), 50));
+            // Shifting by the corner, 3, leaves a zero in the first pivot. The eigenvalues are
+            // 3 + 2cos(2πk/7), k = 1, 2, 3.
+            double[] want = new[] { 3, 2, 1 }.Select(k => 3 + 2 * Math.Cos(2 * Math.PI * k / 7)).ToArray();
+            AreEigenvalues(want, Matlib.QRAlgorithm(Of(R(3, 1, 0), R(1, 2, 1), R(1, 1, 3)), 100));
         }
 
         [Fact]
         public void ExQRAlgorithm_FindsEigenvalues()
         {
             AreSymmetricEigenvalues(Matlib.ExQRAlgorithm(Symmetric, 50));
+            // Shifted by its corner, the unit matrix is zero, first column included.
+            AreEigenvalues(new double[] { 1, 1 }, Matlib.ExQRAlgorithm(matrix.UnitMatrix(2), 50));
         }
 
         [Fact]
@@ -173,6 +197,8 @@ namespace Tests.NuCalc
             Near(3, r.eigen_value, 1e-9);
             Near(r.eigen_vector[0], r.eigen_vector[1], 1e-6);
             Assert.Null(Matlib.PowerMethod(Of(R(2, 1), R(1, 2)), 1e-12, 1).eigen_vector);
+            // The dominant eigenvector (0, 1) has a zero first component.
+            Near(2, Matlib.PowerMethod(Of(R(0, 0), R(1, 2)), 1e-12, 50).eigen_value);
         }
 
         [Fact]
@@ -190,6 +216,8 @@ namespace Tests.NuCalc
                 Near(5, vs[1][1]);
                 File.WriteAllText(file, "1,x\n");
                 Assert.Throws<FormatException>(() => Tool.ReadCSV(file));
+                File.WriteAllText(file, "2.5\n");
+                InCommaCulture(() => Near(2.5, Tool.ReadCSV(file)[0][0]));
             }
             finally { File.Delete(file); }
         }

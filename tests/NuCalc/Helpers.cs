@@ -1,4 +1,7 @@
+using System;
+using System.Globalization;
 using System.Numerics;
+using System.Threading;
 using NuCalc;
 using Xunit;
 
@@ -16,6 +19,15 @@ namespace Tests.NuCalc
         }
 
         public static double[] R(params double[] row) => row;
+
+        /// <summary>Runs an action under a culture that writes a decimal comma, then restores the culture.</summary>
+        public static void InCommaCulture(Action action)
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { action(); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
 
         public static void Near(Complex expected, Complex actual, double tol = 1e-9)
         {

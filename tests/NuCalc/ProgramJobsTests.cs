@@ -36,6 +36,11 @@ namespace Tests.NuCalc
             {
                 matrix.Save(m, file, "");
                 Near(m, matrix.Load(file), 1e-12);
+                InCommaCulture(() =>
+                {
+                    matrix.Save(m, file, "");
+                    Near(m, matrix.Load(file), 1e-12);
+                });
             }
             finally { File.Delete(file); }
         }

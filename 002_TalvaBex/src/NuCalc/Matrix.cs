@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Numerics;
 using System.IO;
 using System.Linq;
@@ -397,10 +398,10 @@ namespace NuCalc
             gs.qs = new vect[a.Length];
             gs.R = new matrix(a.Length, a.Length, false);
 
-            // If a[0] is the zero vector, its norm is zero and this division is a division by
-            // zero; only later vectors have a zero check.
+            // A zero a[0] has norm zero and is kept as a zero q, as later vectors are.
             gs.R[0, 0] = a[0].norm;
-            gs.qs[0] = a[0] / gs.R[0, 0];
+            gs.qs[0] = new vect(a[0]);
+            if (gs.R[0, 0] != 0) gs.qs[0] /= gs.R[0, 0];
 
             for (int i = 1; i < a.Length; i++)
             {
@@ -442,6 +443,8 @@ namespace NuCalc
             double a = 0;
             // a is the squared norm of the part of x that the reflection acts on.
             for (int i = unit_size; i < x.dim; i++) a += Math.Pow(Complex.Abs(x[i]), 2);
+            // A zero part needs no reflection.
+            if (a == 0) return matrix.UnitMatrix(x.dim);
             // l = |x_k|·‖x_tail‖, where k = unit_size; for x_tail = (3, 4): a = 25, l = 3·5 = 15.
             double l = Math.Sqrt(Math.Pow(Complex.Abs(x[unit_size]), 2) * a);
 
@@ -452,8 +455,8 @@ namespace NuCalc
                 if (i == unit_size)
                 {
                     // Adding the norm along x_k's own phase avoids cancellation. With the example
-                    // above, c_k = (1 + 25/15)·3 = 8.
-                    c[i, 0] = (1.0 + a / l) * x[i];
+                    // above, c_k = (1 + 25/15)·3 = 8. A zero x_k takes phase 1, so c_k = √a.
+                    c[i, 0] = l == 0 ? Math.Sqrt(a) : (1.0 + a / l) * x[i];
                     // ct copies c without complex conjugation, so the result is a proper
                     // reflection only when the entries are real.
                     ct[0, i] = c[i, 0];
@@ -649,6 +652,12 @@ namespace NuCalc
         {
             for (int i = 0; i < max_iteration; i++)
             {
+                // A corner whose row or column is already zero off the diagonal, as in a
+                // triangular matrix, is an eigenvalue; shifting by it would leave R singular.
+                bool rowDone = true, colDone = true;
+                for (int j = 0; j < A.col_size - 1; j++) { rowDone &= A[A.row_size - 1, j] == 0; colDone &= A[j, A.col_size - 1] == 0; }
+                if (rowDone || colDone) break;
+
                 // Shifting by the lower-right entry speeds convergence at that corner; the shift
                 // is added back after the step.
                 matrix I = A[A.row_size - 1, A.col_size - 1] * matrix.UnitMatrix(A.row_size);
@@ -765,10 +774,10 @@ namespace NuCalc
             for (int i = 0; i < max_iteration; i++)
             {
                 d1 = d2;
-                // y = A·k; the first component's ratio is taken as the eigenvalue estimate, which
-                // assumes k[0] is not zero.
+                // y = A·k; the Rayleigh quotient k·y / k·k is the eigenvalue estimate, so a zero
+                // component of k does no harm.
                 vect y = (a * (matrix)k).GetColumn(0);
-                d2 = y[0] / k[0];
+                d2 = y.inner(k) / k.inner(k);
 
                 // 誤差範囲のとき、固有ベクトル、固有値を返却する
                 if (Complex.Abs((d2 - d1) / d1) < epsilon)
@@ -1366,17 +1375,17 @@ namespace NuCalc
 
         public static void Save(matrix x, string filename, string string_format)
         {
-            StreamWriter writer = new StreamWriter(filename, false);
+            using StreamWriter writer = new StreamWriter(filename, false);
             // The header line is needed; Load skips every line before it.
             writer.WriteLine("matrix:");
             for (int row = 0; row < x.row_size; row++)
             {
                 for (int col = 0; col < x.col_size; col++)
                 {
-                    // Each Complex is written as "(re, im)" with the format given; a row is these
-                    // joined by commas.
-                    if (col == x.col_size - 1) writer.WriteLine(x[row,col].ToString(string_format));
-                    else writer.Write(x[row, col].ToString(string_format) + ",");
+                    // Each Complex is written as "(re, im)" with the format given and a decimal
+                    // point, whatever the culture; a row is these joined by commas.
+                    if (col == x.col_size - 1) writer.WriteLine(x[row,col].ToString(string_format, CultureInfo.InvariantCulture));
+                    else writer.Write(x[row, col].ToString(string_format, CultureInfo.InvariantCulture) + ",");
                 }
             }
             writer.Close();
@@ -1427,10 +1436,9 @@ namespace NuCalc
                 {
                     string[] coef = strex[i][j].Replace("(", "").Replace(")", "").Split(
                         new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                    // Uses the current culture, so the culture must match the number format that
-                    // Save wrote.
-                    double re = double.Parse(coef[0]);
-                    double im = double.Parse(coef[1]);
+                    // Read with a decimal point, whatever the culture, as Save writes them.
+                    double re = double.Parse(coef[0], CultureInfo.InvariantCulture);
+                    double im = double.Parse(coef[1], CultureInfo.InvariantCulture);
                     Complex c = new Complex(re, im);
                     ret[i, j] = c;
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 
@@ -12,7 +13,7 @@ namespace NuCalc
     {
         public static vect[] ReadCSV(string infile)
         {
-            StreamReader stream = new StreamReader(infile); // Stream
+            using StreamReader stream = new StreamReader(infile); // Stream
             List<vect> vs = new List<vect>();
             while(!stream.EndOfStream)
             {
@@ -28,9 +29,10 @@ namespace NuCalc
                     vect v = new vect(str.Length); // Creating a new vector.
                     for(int i=0; i<str.Length; i++)
                     {
-                        // Parsing uses the current culture and throws FormatException on
-                        // non-numeric text. The imaginary part is always zero.
-                        v[i] = new System.Numerics.Complex(double.Parse(str[i]), 0);
+                        // Values are read with a decimal point, whatever the culture, and
+                        // non-numeric text throws FormatException. The imaginary part is always
+                        // zero.
+                        v[i] = new System.Numerics.Complex(double.Parse(str[i], CultureInfo.InvariantCulture), 0);
                     }
                     vs.Add(v); // Add to a list.
                 }

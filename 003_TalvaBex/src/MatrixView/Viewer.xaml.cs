@@ -2,6 +2,7 @@ using NumericUpDown;
 using NuCalc;
 using System;
 using System.Data;
+using System.Globalization;
 using System.Numerics;
 using System.Windows;
 using System.Windows.Controls;
@@ -89,15 +90,18 @@ namespace MatrixView
             try
             {
                 // For "(1.5, -2)" this gives "1.5" and " -2", which becomes Complex(1.5, -2). Any
-                // parts after the second are ignored.
+                // parts after the second are ignored. The grid shows a decimal point whatever the
+                // culture, so the parts are read the same way.
                 string[] sa = ((string)e.ProposedValue).Replace("(", "").Replace(")", "").Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                double a = double.Parse(sa[0]);
-                double ni = double.Parse(sa[1]);
+                double a = double.Parse(sa[0], CultureInfo.InvariantCulture);
+                double ni = double.Parse(sa[1], CultureInfo.InvariantCulture);
                 e.ProposedValue = new Complex(a, ni);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                // The edit is rejected: the cell keeps its value.
+                e.ProposedValue = e.Row[e.Column];
             }
         }
 
