@@ -5,7 +5,6 @@ using TalvaBex.Settings;
 
 namespace TalvaBex
 {
-    public delegate void MatrixClientCreatedEventHandler(MatrixClient? client);
     public class MatrixClientManager
     {
         public static event MatrixClientCreatedEventHandler? MatrixClientCreated;

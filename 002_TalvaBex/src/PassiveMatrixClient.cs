@@ -941,8 +941,12 @@ namespace TalvaBex
 
                     OnJsonUpdatingFinished();
                     ShowStatusMessage("Applying of the frame converter completed", string.Empty, MessageOutputLevel.UIWindow);
+                    return;
                 }
             }
+            // A false or unexpected answer ends the busy state as well, with an error message.
+            OnJsonUpdatingFinished();
+            ShowStatusMessage("Applying of the frame converter failed", "Error", MessageOutputLevel.UIWindow);
         }
         private void OnTimeout_ApplyJsonSettings()
         {
@@ -993,8 +997,12 @@ namespace TalvaBex
                 {
                     OnCalibrationTableUpdatingFinished();
                     ShowStatusMessage("Calibration table writing completed", string.Empty, MessageOutputLevel.UIWindow);
+                    return;
                 }
             }
+            // A false or unexpected answer ends the busy state as well, with an error message.
+            OnCalibrationTableUpdatingFinished();
+            ShowStatusMessage("Calibration table writing failed", "Error", MessageOutputLevel.UIWindow);
         }
         private void OnTimeout_WriteCalibrationTable()
         {

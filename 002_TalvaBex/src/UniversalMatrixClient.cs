@@ -404,8 +404,8 @@ public class UniversalMatrixClient : MatrixClient, IDisposable
                 sessionInfo.Commentary = GlobalVariables.ApplicationSettings.Storage.Commentary;
 
                 // Storage and hub are opened only when GlobalVariables.IsDataCaptureEnabled is
-                // false; existing managers are reused and opened only once.
-                if (!GlobalVariables.IsDataCaptureEnabled)
+                // true; existing managers are reused and opened only once.
+                if (GlobalVariables.IsDataCaptureEnabled)
                 {
                     if (storageManager == null)
                     {

@@ -190,6 +190,7 @@ namespace Tests.TalvaBex
             var table = new CalibrationStatesCollection(1, 1) { AdcReferenceValues = new List<uint> { 1 } };
             write.CalibrationTable = table;
             Assert.True(write.IsDataResolutionCompatible(16));
+            Assert.False(write.IsDataResolutionCompatible(20));
             Assert.False(write.IsDataResolutionCompatible(24));
             write.MaximumFragmentSize = 8;
             Assert.Equal(32, write.MaximumFragmentSize);

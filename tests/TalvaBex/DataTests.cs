@@ -23,6 +23,8 @@ namespace Tests.TalvaBex
             Assert.True(packed.Length < Text.Length);
             Assert.Equal(Text, DeflateCompression.DecompressData(packed));
             Assert.Empty(DeflateCompression.DecompressData(null));
+            // A block of the reserved type is not deflate data.
+            Assert.Null(DeflateCompression.DecompressData(new byte[] { 0x07, 0x00 }));
         }
 
         [Fact]
@@ -31,7 +33,7 @@ namespace Tests.TalvaBex
             byte[] packed = GZipCompression.CompressData(Text);
             Assert.Equal(new byte[] { 0x1f, 0x8b }, packed.Take(2));
             Assert.Equal(Text, GZipCompression.DecopmressData(packed));
-            Assert.Empty(GZipCompression.DecopmressData(new byte[] { 1, 2, 3 }));
+            Assert.Null(GZipCompression.DecopmressData(new byte[] { 1, 2, 3 }));
         }
 
         [Fact]
@@ -128,6 +130,12 @@ namespace Tests.TalvaBex
             Assert.Equal(new[] { 3, 4, 5 }, buffer.ExtractDataFromBuffer());
             Assert.Equal(0, buffer.DataLenghtInBuffer);
             Assert.Equal(0, buffer.GetValueFromBuffer());
+
+            var ring = new CycleBuffer<int>(3, enableOwerwriting: true);
+            ring.PutDataArrayToBuffer(new[] { 1, 2, 3, 4, 5 });
+            Assert.Equal(new[] { 3, 4, 5 }, ring.GetDataCopyFromBuffer());
+            ring.PutDataToBuffer(6);
+            Assert.Equal(new[] { 4, 5, 6 }, ring.ExtractDataFromBuffer());
         }
 
         [Fact]
@@ -222,6 +230,14 @@ namespace Tests.TalvaBex
                 for (int r = 0; r < 8; r++)
                     Assert.Equal(result[r, c], result[c, r], 4);
             Assert.Equal(6f, result[4, 4], 4);
+        }
+
+        [Fact]
+        public void InterpolationTypeModel_NamesEveryMember()
+        {
+            foreach (InterpolationType type in Enum.GetValues(typeof(InterpolationType)))
+                Assert.NotEqual("Wrong value", new InterpolationTypeModel(type).Name);
+            Assert.Equal("Wrong value", new InterpolationTypeModel((InterpolationType)99).Name);
         }
 
         [Fact]

@@ -51,8 +51,8 @@ namespace TalvaBex.DataBuffer
         {
             for (var i = 0; i < data.Length; i++)
             {
-                // When overwriting, writeIndex passes readIndex without moving it, so after
-                // wrapping readIndex marks the oldest data only until the first overwrite.
+                // When overwriting a full buffer, readIndex moves along with writeIndex, so it
+                // always marks the oldest data.
                 if (bufferFreeSpace > 0 || enableOwerwriting)
                 {
                     internalData[writeIndex] = data[i];
@@ -65,6 +65,7 @@ namespace TalvaBex.DataBuffer
                     // Free space never drops below zero, so DataLenghtInBuffer stays at most
                     // bufferLength.
                     if (bufferFreeSpace > 0) bufferFreeSpace--;
+                    else readIndex = writeIndex;
                     if (bufferFreeSpace == 0)
                     {
                         isBufferFull = true;
@@ -86,6 +87,7 @@ namespace TalvaBex.DataBuffer
                 }
 
                 if (bufferFreeSpace > 0) bufferFreeSpace--;
+                else readIndex = writeIndex;
                 if (bufferFreeSpace == 0)
                 {
                     isBufferFull = true;

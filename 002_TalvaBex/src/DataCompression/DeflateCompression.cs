@@ -44,6 +44,10 @@ namespace TalvaBex.DataCompression
             return arrOut;
         }
 
+        /// <summary>
+        /// Returns null when the data cannot be decompressed, so a failure is not taken for empty
+        /// output.
+        /// </summary>
         public static byte[] DecompressData(byte[] data)
         {
             var arrOut = Array.Empty<byte>();
@@ -66,6 +70,7 @@ namespace TalvaBex.DataCompression
             }
             catch
             {
+                arrOut = null;
             }
             finally
             {

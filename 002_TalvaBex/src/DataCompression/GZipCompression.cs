@@ -5,7 +5,8 @@ using System.IO.Compression;
 namespace TalvaBex.DataCompression
 {
     /// <summary>
-    /// Same contract as DeflateCompression but with the gzip format: failures give an empty array.
+    /// Same contract as DeflateCompression but with the gzip format: a failed compression gives an
+    /// empty array, and a failed decompression gives null.
     /// </summary>
     class GZipCompression
     {
@@ -60,6 +61,7 @@ namespace TalvaBex.DataCompression
             }
             catch
             {
+                arrOut = null;
             }
             finally
             {

@@ -39,11 +39,14 @@ namespace TalvaBex.DataHub
             {
                 try
                 {
-                    var bmp = hubHelper.GetBitmap(CurrentDataSample);
+                    // One read of the shared package, so the image and its file name come from the
+                    // same frame even when a new package arrives meanwhile.
+                    var sample = CurrentDataSample;
+                    using var bmp = hubHelper.GetBitmap(sample);
                     if (bmp == null) return;
                     // Frames with the same timestamp overwrite the same file.
-                    string fileName = Path.Combine(FolderName, $"{CurrentDataSample.ToDataSample().TimestampMilliseconds}.png");
-                    var fs = File.Create(fileName);
+                    string fileName = Path.Combine(FolderName, $"{sample.ToDataSample().TimestampMilliseconds}.png");
+                    using var fs = File.Create(fileName);
                     bmp.SaveAsPng(fs);
                     fs.Close();
                 }

@@ -128,6 +128,8 @@ namespace TalvaBex.DataSource
         {
             if (commandState == CommandState.WaitingResponse && HasTimout)
             {
+                // Each wait starts without the extensions of an earlier one.
+                WaitCounter = 0;
                 Task.Run(() =>
                 {
                     stopwatch.Restart();
@@ -142,9 +144,10 @@ namespace TalvaBex.DataSource
 
                     if (State == CommandState.WaitingResponse)
                     {
-                        CommandTimeout?.Invoke(this);
-                        // WaitCounter is reset only when a timeout fires.
+                        // Finished before the event, so a reply arriving meanwhile is not parsed
+                        // as well.
                         State = CommandState.Finished;
+                        CommandTimeout?.Invoke(this);
                         WaitCounter = 0;
                     }
                 });

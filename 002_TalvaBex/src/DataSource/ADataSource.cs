@@ -142,10 +142,14 @@ namespace TalvaBex.DataSource
             PackageReceived?.Invoke(package);
         }
 
+        /// <summary>
+        /// The buffer goes back to the pool only once, so a second Dispose returns nothing.
+        /// </summary>
         public void Dispose()
         {
             Disconnect();
-            bytePool.Return(Buffer);
+            if (Buffer != null) bytePool.Return(Buffer);
+            Buffer = null;
         }
     }
 }

@@ -565,7 +565,8 @@ namespace TalvaBex.DataSource
 
         /// <summary>
         /// This works like the JSON fragment loop: a true acknowledgement sends the next fragment,
-        /// and the final one reports a WriteCalibrationTable response of true.
+        /// and the final one reports a WriteCalibrationTable response of true. Any other answer
+        /// stops the upload and is reported as the response.
         /// </summary>
         private void Event__CommandResponse__WriteCalibrationTableCommand( ACommand sender, object data )
         {
@@ -585,8 +586,10 @@ namespace TalvaBex.DataSource
                     {
                         OnCommmandResultObtained( CommandType.WriteCalibrationTable, CommandResultType.Response, true );
                     }
+                    return;
                 }
             }
+            OnCommmandResultObtained( CommandType.WriteCalibrationTable, CommandResultType.Response, data );
         }
 
         private void Event__CommandTimeout__WriteCalibrationTableCommand( ACommand sender )

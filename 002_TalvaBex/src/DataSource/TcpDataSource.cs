@@ -9,7 +9,7 @@ namespace TalvaBex.DataSource
 {
     /// <summary>
     /// TCP transport for ADataSource. The socket is created on the first Connect and is recreated
-    /// only after a socket error during connect.
+    /// after a socket error or a timeout during connect, and after Disconnect.
     /// </summary>
     public class TcpDataSource : ADataSource
     {
@@ -52,8 +52,14 @@ namespace TalvaBex.DataSource
                 {
                     // This waits at most CONNECT_TIMEOUT ms. A failed connect arrives wrapped in
                     // an AggregateException, which is why the filter below also checks
-                    // InnerException for SocketException.
-                    Client.ConnectAsync(EndPoint).Wait(CONNECT_TIMEOUT);
+                    // InnerException for SocketException. On a timeout the socket is dropped, so
+                    // IsConnected stays false and no listener starts.
+                    if (!Client.ConnectAsync(EndPoint).Wait(CONNECT_TIMEOUT))
+                    {
+                        Client.Dispose();
+                        Client = null;
+                        return;
+                    }
 
                     // Each new connection starts parsing from an empty buffer, so bytes from a
                     // previous session are never parsed.
@@ -105,13 +111,19 @@ namespace TalvaBex.DataSource
                     }
 
                     // Receive blocks until data arrives. A result of 0 means the peer closed the
-                    // connection, and then nothing is parsed.
+                    // connection: the socket is closed, so IsConnected turns false, and listening
+                    // ends.
                     int bytes = ReadData();
 
                     if (bytes != 0)
                     {
                         ParseBuffer();
                         CheckBufferConsistency();
+                    }
+                    else
+                    {
+                        Client.Close();
+                        return;
                     }
                 }
                 catch (Exception e)
@@ -188,6 +200,10 @@ namespace TalvaBex.DataSource
                     // ignored
                 }
             }
+            // A socket whose connection was lost is closed too, and a closed socket is not
+            // reused: the next Connect creates a new one.
+            Client?.Close();
+            Client = null;
         }
     }
 }

@@ -148,7 +148,8 @@ namespace TalvaBex.DataSource
             writeFileCommand.SetState(CommandState.Finished);
 
             // A true acknowledgement with bytes still left sends the next chunk; the result event
-            // fires only after the last chunk. A false acknowledgement raises no event at all.
+            // fires only after the last chunk. A false acknowledgement is reported as the response,
+            // and any other answer as a timeout, so the write ends as failed.
             if(data is bool result)
             {
                 if(result)
@@ -162,10 +163,15 @@ namespace TalvaBex.DataSource
                         OnCommmandResultObtained(CommandType.UniversalMatrixWriteFileCommand, CommandResultType.Response, data);
                     }
                 }
+                else
+                {
+                    OnCommmandResultObtained(CommandType.UniversalMatrixWriteFileCommand, CommandResultType.Response, data);
+                }
             }
             else
             {
                 Console.WriteLine("Some unexpexted error");
+                OnCommmandResultObtained(CommandType.UniversalMatrixWriteFileCommand, CommandResultType.Timeout);
             }
         }
 
@@ -207,8 +213,8 @@ namespace TalvaBex.DataSource
         }
 
         /// <summary>
-        /// Same chunked flow as the file write, but for the global configuration; a non-bool answer
-        /// is silently ignored.
+        /// Same chunked flow as the file write, but for the global configuration; a false answer is
+        /// reported as the response and a non-bool answer as a timeout.
         /// </summary>
         private void Event__CommandResponse__WriteGlobalConfigurationCommand(ACommand sender, object data)
         {
@@ -226,6 +232,14 @@ namespace TalvaBex.DataSource
                         OnCommmandResultObtained(CommandType.UniversalMatrixWriteGlobalConfiguration, CommandResultType.Response, data);
                     }
                 }
+                else
+                {
+                    OnCommmandResultObtained(CommandType.UniversalMatrixWriteGlobalConfiguration, CommandResultType.Response, data);
+                }
+            }
+            else
+            {
+                OnCommmandResultObtained(CommandType.UniversalMatrixWriteGlobalConfiguration, CommandResultType.Timeout);
             }
         }
 

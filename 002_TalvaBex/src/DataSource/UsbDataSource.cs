@@ -233,6 +233,12 @@ namespace TalvaBex.DataSource
                     // ignored
                 }
             }
+            else
+            {
+                // The port already closed, for example when the device was lost; the listener
+                // still runs and is stopped here.
+                StopListen();
+            }
         }
     }
 }

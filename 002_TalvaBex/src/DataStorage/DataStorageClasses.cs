@@ -84,7 +84,9 @@ namespace TalvaBex.DataStorage
             FolderName = folderName;
             FileRows = fileRows;
 
-            DataQueue = new Queue();
+            // Synchronized, since Insert runs on the producer's thread while DoWork peeks and
+            // dequeues on the worker.
+            DataQueue = Queue.Synchronized(new Queue());
             DataProcessingState = DataProcessingState.Working;
             // The thread is only created here, not started. DoWork runs only after something calls
             // Worker.Start.

@@ -96,6 +96,8 @@ namespace TalvaBex.DeviceSession
                 SessionInfo session = Find(s => s.AnalogModuleId == analogModuleId && s.StreamId == streamId);
                 if (session == null)
                 {
+                    // Null for an id pair with no session leaves the list as it is.
+                    if (value == null) return;
                     // No session has this id pair yet, so the value is appended at the end.
                     base.Add(value);
                 }

@@ -73,8 +73,24 @@ namespace TalvaBex.Enumerations
                     Name = "BiCubic Spline";
                     break;
 
+                case InterpolationType.BiCubicTriangular:
+                    Name = "BiCubic Triangular";
+                    break;
+
+                case InterpolationType.BiCubicBell:
+                    Name = "BiCubic Bell";
+                    break;
+
+                case InterpolationType.BiCubicCatMull:
+                    Name = "BiCubic Catmull-Rom";
+                    break;
+
                 case InterpolationType.Cosine:
                     Name = "Cosine";
+                    break;
+
+                case InterpolationType.Linear:
+                    Name = "Linear";
                     break;
 
                 default:

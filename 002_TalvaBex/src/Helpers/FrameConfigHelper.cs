@@ -22,6 +22,11 @@ namespace TalvaBex.Helpers
         public const int DefaultMatrixRow = 21;
         private const string NoFrameProcessingString = "No Frame processing";
         private HardwareType hardwareType;
+        /// <summary>
+        /// Set when the last text parsed could not be read as layouts, so Add and Delete do not
+        /// overwrite the file's layouts with the default.
+        /// </summary>
+        private bool isTextUnparsable;
 
         private string ConfigurationsFileName
         {
@@ -132,6 +137,7 @@ namespace TalvaBex.Helpers
             var currents = GetConfigurations()
                            .Where(c => c.Name != cfgName)
                            .ToList();
+            if (isTextUnparsable) throw new InvalidDataException($"{ConfigurationsFileName} cannot be parsed and is left as it is.");
 
             currents.Add(frameConfiguration);
 
@@ -155,6 +161,7 @@ namespace TalvaBex.Helpers
             // Deleting a name that is not present still rewrites the file with the same content.
             var configs = GetConfigurations()
                 .Where(c => c.Name != name);
+            if (isTextUnparsable) throw new InvalidDataException($"{ConfigurationsFileName} cannot be parsed and is left as it is.");
 
             var newconfigurations = new FrameConfigurations
             {
@@ -217,7 +224,6 @@ namespace TalvaBex.Helpers
             string jsonString = File.ReadAllText(ConfigurationsFileName);
             var result = TryParseJsonString(jsonString);
 
-            // A file holding "null" deserializes to null and is returned unsorted as null.
             if (result != null)
                 Array.Sort(result, FrameConfigurationSorter);
 
@@ -245,20 +251,21 @@ namespace TalvaBex.Helpers
         private FrameConfiguration[] TryParseJsonString(string jsonString)
         {
             FrameConfigurations configs;
+            isTextUnparsable = false;
             try
             {
                 configs = JsonConvert.DeserializeObject<FrameConfigurations>(jsonString);
             }
             catch
             {
+                isTextUnparsable = true;
                 configs = new FrameConfigurations
                 {
                     Configurations = new FrameConfiguration[] { Default }
                 };
             }
-            // A file holding "null" leaves configs null here, so this line throws instead of
-            // falling back.
-            return configs.Configurations;
+            // An empty text or a JSON null gives no object, and then the default layout too.
+            return configs?.Configurations ?? new FrameConfiguration[] { Default };
         }
 
         private UniversalFrameConfiguration? TryParseUniversalJsonString(string jsonString)

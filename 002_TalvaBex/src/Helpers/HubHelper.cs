@@ -33,14 +33,14 @@ namespace TalvaBex.Helpers
             // left by 4.
             int bits = currentPackage.AdcResolutionBits;
 
-            // 16 - bits, for 10 it is 6
+            // 16 - bits, for 10 it is 6; above 16 bits the shift is bits - 16, for 20 it is 4
             int shift;
             if (bits <= 16)
             {
                 shift = 16 - bits;
             }
             else
-                shift = 32 - bits;
+                shift = bits - 16;
 
             for (int i = 0; i < width; i++)
             {
@@ -71,7 +71,8 @@ namespace TalvaBex.Helpers
                 return new byte[0];
             }
 
-            var bitmap = GetBitmap(currentPackage);
+            // The image holds pooled pixel memory, so it is disposed once encoded.
+            using var bitmap = GetBitmap(currentPackage);
             if (bitmap == null)
             {
                 return null;

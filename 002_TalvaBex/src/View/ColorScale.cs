@@ -45,12 +45,12 @@ namespace TalvaBex.View
                 string colorUniformName = "color" + i;
                 string valueUniformName = "value" + i;
 
-                // Color channels are bytes, so each component reaches the shader in the 0 to 255
-                // range rather than 0 to 1.
+                // Color channels are bytes, so each is divided by 255 to reach the shader in its
+                // 0 to 1 range.
                 shader2d.SetUniform3(colorUniformName,
-                listColors[i].R,
-                listColors[i].G,
-                listColors[i].B);
+                listColors[i].R / 255f,
+                listColors[i].G / 255f,
+                listColors[i].B / 255f);
 
                 shader2d.SetUniform1(valueUniformName,
                 listColorValues[i]);
@@ -327,11 +327,13 @@ yPart <=0.02)
         
 
         /// <summary>
-        /// Frees the vertex buffer and array; the shader program is not deleted here.
+        /// Frees the vertex buffer and array, then deletes the shader program and its shaders.
         /// </summary>
         public void Dispose()
         {
             DestroyBuffers();
+            shader2d?.Delete();
+            shader2d = null;
         }
     }
 }

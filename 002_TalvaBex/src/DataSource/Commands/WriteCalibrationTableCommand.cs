@@ -119,9 +119,9 @@ namespace TalvaBex.DataSource.Commands
             {
                 int bytesperval = calibrationTable.DetectBytesPersValuesLength();
 
-                // For example, 24-bit data needs 3 bytes, which will not fit a 2-byte table. Data
-                // of 12 bits gives 12 / 8 = 1, so any table accepts it.
-                if (dataresolution / 8 > bytesperval)
+                // The bytes a value needs are rounded up: 20-bit data needs 3 bytes, which will not
+                // fit a 2-byte table, while data of 12 bits needs 2, so any table accepts it.
+                if ((dataresolution + 7) / 8 > bytesperval)
                 {
                     result = false;
                 }

@@ -44,6 +44,8 @@ namespace TalvaBex.DataSource.DataSourceInterface
             if (BleClient == null)
             {
                 CreateClient();
+                // Without a started BLE service there is no client to connect with.
+                return;
             }
 
             if (!BleClient.IsConnected)
@@ -171,12 +173,13 @@ namespace TalvaBex.DataSource.DataSourceInterface
                 {
                     var transporpackage = TalvaBex.Helpers.ProtocolHelper.PackageToTransport(package);
                     // The payload is framed by PackageToTransport before sending. BytesSent counts
-                    // the unframed length, and a non-"Ok" error status is only logged.
+                    // the unframed length, and a non-"Ok" error status is logged and fails the write.
                     BleClient.WritePackage(currentDeviceId, ForceBallService, ForceBallProtocolDataCharacteristic, transporpackage, false);
                     var description = BleClient.GetError();
                     if (description != "Ok")
                     {
                         Console.WriteLine(description);
+                        return false;
                     }
 
                     BytesSent += package.Length;

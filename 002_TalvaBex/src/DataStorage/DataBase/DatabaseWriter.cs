@@ -153,7 +153,7 @@ namespace TalvaBex.DataStorage.DataBase
                         StreamId = sample.StreamId,
                         TimestampMiliseconds = sample.TimestampMilliseconds
                     };
-                    // Filter.Equal compares against the previous raw frame using the configured
+                    // Filter.Equal compares against the last stored raw frame using the configured
                     // number of insensitive bits, so small changes can count as equal and reuse
                     // the last state id.
                     if (this.LastData != null && this.Filter.Equal(this.LastData, sample.RawData))
@@ -170,12 +170,12 @@ namespace TalvaBex.DataStorage.DataBase
                         // The state must be inserted before the measurement, because LiteDB
                         // assigns the Id during Insert.
                         measurement.MatrixStateId = state.Id;
+                        // Comparison is against the frame that was stored, not a deduplicated
+                        // one, so slow drift cannot keep reusing an old state.
+                        this.LastData = sample.RawData;
                     }
                     measurements.Insert(measurement);
 
-                    // Comparison is always against the latest sample, even a deduplicated one, so
-                    // slow drift can stay under the threshold and keep reusing an old state.
-                    this.LastData = sample.RawData;
                     this.LastMeasurement = measurement;
                 }
             }

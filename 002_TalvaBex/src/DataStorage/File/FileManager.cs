@@ -46,20 +46,25 @@ public class FileManager : AStorageManager
         // Key packs module and stream into one int, e.g. module 3 stream 7 gives 3007; pairs stay
         // distinct only while streamId is 0..999.
         var fileKey = analogModuleId * 1000 + streamId;
-        if (!FileWriters.ContainsKey(fileKey))
+        // The check and the add run under one lock, so two threads never both create a writer for
+        // the same key.
+        lock (FileWriters)
         {
-            var fileWriter = new FileWriter(Folder, RowsPerFile, analogModuleId, streamId);
-            // A finished writer closes and removes itself, so the next sample for that key creates
-            // a new writer.
-            fileWriter.FileWriterFinished += (fileWriter) =>
+            if (!FileWriters.ContainsKey(fileKey))
             {
-                fileWriter?.Close();
-                FileWriters.TryRemove(fileKey, out fileWriter);
-            };
+                var fileWriter = new FileWriter(Folder, RowsPerFile, analogModuleId, streamId);
+                // A finished writer closes and removes itself, so the next sample for that key
+                // creates a new writer.
+                fileWriter.FileWriterFinished += (fileWriter) =>
+                {
+                    fileWriter?.Close();
+                    FileWriters.TryRemove(fileKey, out fileWriter);
+                };
 
-            OnProgressStarted(fileWriter);
+                OnProgressStarted(fileWriter);
 
-            FileWriters.TryAdd(fileKey, fileWriter);
+                FileWriters.TryAdd(fileKey, fileWriter);
+            }
         }
         var result = FileWriters[fileKey];
         return result;

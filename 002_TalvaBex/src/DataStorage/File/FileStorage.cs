@@ -139,7 +139,7 @@ namespace TalvaBex.DataStorage.File
                                         break;
                                     case FilterType.MovingAverageWeightedFilter:
                                         sb.AppendLine("Filter type: Moving average weighted filter");
-                                        var movAvgWindSize = Convert.ToByte(streamConfiguration[BoardConfigurationsHelper.ConfigKeyMovingAverageFilterWindowSize].GetValue());
+                                        var movAvgWindSize = Convert.ToByte(streamConfiguration[BoardConfigurationsHelper.ConfigKeyMovingAverageWeightedWindow].GetValue());
                                         sb.AppendLine($"Filter window size: {movAvgWindSize}");
                                         break;
                                     case FilterType.MovingAverageCumulativeFilter:
@@ -152,7 +152,7 @@ namespace TalvaBex.DataStorage.File
                                         break;
                                     case FilterType.MovingAverageFilter:
                                         sb.AppendLine("Filter type: Moving average filter");
-                                        var movAvgWindSizeOld = Convert.ToByte(streamConfiguration[BoardConfigurationsHelper.ConfigKeyMovingAverageCumulativeCoefficent].GetValue());
+                                        var movAvgWindSizeOld = Convert.ToByte(streamConfiguration[BoardConfigurationsHelper.ConfigKeyMovingAverageFilterWindowSize].GetValue());
                                         sb.AppendLine($"Filter window size: {movAvgWindSizeOld}");
                                         break;
                                     case FilterType.KalmanFilter:

@@ -17,7 +17,7 @@ namespace TalvaBex.View.Cameras
         private float pitch;
 
         /// <summary>
-        /// Starts at -90° in radians; with pitch 0 this gives front (0, -1, 0) the first time the
+        /// Starts at -90° in radians; with pitch 0 this gives front (0, 0, -1) the first time the
         /// vectors are rebuilt.
         /// </summary>
         private float yaw = -MathF.PI / 2;
@@ -137,11 +137,11 @@ namespace TalvaBex.View.Cameras
         }
 
         /// <summary>
-        /// Vertical rotation uses the move sensitivity, not the vertical rotation sensitivity.
+        /// Vertical rotation uses the vertical rotation sensitivity.
         /// </summary>
         public void RotateRealTimeY(float time, bool rotateClockwise)
         {
-            float rotation = time * cameraMoveSensivity;
+            float rotation = time * cameraVerticalRotationSensivity;
 
             if (rotateClockwise)
                 Pitch += rotation;
@@ -191,15 +191,14 @@ namespace TalvaBex.View.Cameras
         public abstract Matrix4 GetProjectionMatrix();
 
         /// <summary>
-        /// Pitch is applied as elevation towards Z while yaw turns in the X-Y plane, yet right is
-        /// built from world Y; near yaw of ±90° front is almost parallel to Y, so the cross product
-        /// nears zero and normalising can give NaN.
+        /// Pitch is applied as elevation towards world Y, the up axis, while yaw turns in the X-Z
+        /// plane; pitch stays within ±89°, so front never lines up with Y and right stays defined.
         /// </summary>
         private void UpdateVectors()
         {
             this.front.X = (float)(Math.Cos(this.pitch) * Math.Cos(this.yaw));
-            this.front.Z = (float)Math.Sin(this.pitch);
-            this.front.Y = (float)(Math.Cos(this.pitch) * Math.Sin(this.yaw));
+            this.front.Y = (float)Math.Sin(this.pitch);
+            this.front.Z = (float)(Math.Cos(this.pitch) * Math.Sin(this.yaw));
 
             this.front  = Vector3.Normalize(front);
 

@@ -97,6 +97,7 @@ namespace TalvaBex.View.Shaders
                 GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgba,
                     BitmapImage.Width, BitmapImage.Height, 0, OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.UnsignedByte,
                     bitmapData.Scan0);
+                BitmapImage.UnlockBits(bitmapData);
 
                 // Set filtering and texture mode for what the texture does when you stretch it
                 GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)TextureMinFilter.Nearest);
@@ -176,6 +177,7 @@ namespace TalvaBex.View.Shaders
             // Zeroing the handle afterwards makes a repeat Dispose skip the delete.
             if (this.gpuHandle != 0) GL.DeleteTexture(this.gpuHandle);
 
+            this.BitmapImage?.Dispose();
             this.BitmapImage = null;
             this.gpuHandle = 0;
         }

@@ -19,17 +19,19 @@ namespace TalvaBex.View
             try
             {
                 // Fractional sizes are truncated at 96 DPI, so 300.7 wide gives 300 pixels; a zero
-                // size throws and is swallowed below.
+                // size throws and is shown below.
                 RenderTargetBitmap targetBitmap = new RenderTargetBitmap((int)control.ActualWidth, (int)control.ActualHeight, 96d, 96d, PixelFormats.Pbgra32);
                 targetBitmap.Render(control);
                 PngBitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(targetBitmap));
-                MemoryStream stream = new MemoryStream();
+                using MemoryStream stream = new MemoryStream();
                 encoder.Save(stream);
+                // The image is read from the start of what the encoder wrote.
+                stream.Position = 0;
 
-                // The stream is left open because an Image read with FromStream needs it for its
-                // whole lifetime.
-                System.Drawing.Image drawingImage = System.Drawing.Image.FromStream(stream);
+                // The stream stays open as long as the image, because an Image read with
+                // FromStream needs it for its whole lifetime; both are disposed on leaving.
+                using System.Drawing.Image drawingImage = System.Drawing.Image.FromStream(stream);
 
                 var saveFileDialog = new System.Windows.Forms.SaveFileDialog
                 {
@@ -41,8 +43,9 @@ namespace TalvaBex.View
                     drawingImage.Save(saveFileDialog.FileName);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
     }

@@ -94,7 +94,7 @@ namespace TalvaBex.ViewModels
         /// <summary>
         /// Whether the data in graphics is being updated or not
         /// </summary>
-        private bool dataUpdating;
+        private volatile bool dataUpdating;
 
         /// <summary>
         /// Stream ID, if the graph window is alone it has 0, if it is a part of device's data then it has number from 1 to 8
@@ -203,8 +203,8 @@ namespace TalvaBex.ViewModels
             if (!(filedialog.ShowDialog() == DialogResult.OK)) return;
             var fileName = filedialog.FileName;
 
-            // The format is picked by the extension text found in the chosen file name.
-            if (fileName.Contains(".png"))
+            // The format is picked by the extension the chosen file name ends with.
+            if (fileName.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
             {
                 // PNG is written at three times the base size, 1800 by 600 pixels, for a sharper
                 // image.
@@ -218,14 +218,14 @@ namespace TalvaBex.ViewModels
                 PlotModel.Background = OxyColors.White;
                 pngExporter.ExportToFile(PlotModel, fileName);
             }
-            else if (fileName.Contains(".xlsx"))
+            else if (fileName.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase))
             {
                 // The spreadsheet is built from the collected ChartData, not from the rendered
                 // plot.
                 MatrixChartExport matrixChartExport = new MatrixChartExport(ChartData);
                 matrixChartExport.CreatePackage(fileName);
             }
-            else if (fileName.Contains(".pdf"))
+            else if (fileName.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
             {
                 // PDF uses the base 600 by 200 size, and the file stream is disposed once the
                 // export returns.
@@ -282,6 +282,8 @@ namespace TalvaBex.ViewModels
             if (series is not null)
             {
                 PlotModel.Series.Remove(series);
+                // Redrawn at once, since no refresh follows once the last point is gone.
+                PlotModel.InvalidatePlot(true);
             }
         }
 
@@ -311,9 +313,9 @@ namespace TalvaBex.ViewModels
         /// <param name="dataSamplePackage">Frame data</param>
         private void OnMatrixSamplePackageReceived(DataSamplePackage dataSamplePackage)
         {
-            // Packages are counted until the counter passes DataCountLimit, and later packages are
+            // Packages are counted until the counter reaches DataCountLimit, and later packages are
             // dropped until a clear resets it.
-            if (DataPackageCounter > DataCountLimit) { return; }
+            if (DataPackageCounter >= DataCountLimit) { return; }
             // With no points selected, packages are neither counted nor stored, so the next tick
             // has nothing new to draw.
             if (ChartData.Count == 0) { return; }
@@ -322,7 +324,11 @@ namespace TalvaBex.ViewModels
                 Thread.Sleep(1);
             }
             DataPackageCounter++;
-            ChartData.ProcessFrameData(dataSamplePackage.ToDataSample());
+            // The lock keeps a refresh on another thread from enumerating the data meanwhile.
+            lock (ChartData)
+            {
+                ChartData.ProcessFrameData(dataSamplePackage.ToDataSample());
+            }
         }
 
         /// <summary>
@@ -350,11 +356,14 @@ namespace TalvaBex.ViewModels
             // are rebuilt.
             dataUpdating = true;
             int colorIndex = 0;
+            lock (ChartData)
             foreach (var chartMatrixPoint in ChartData)
             {
                 try
                 {
-                    if (ChartData.Count >= Colors.Count) break;
+                    // Each point takes the next color; points past the last color are not drawn.
+                    if (colorIndex >= Colors.Count) break;
+                    var color = Colors[colorIndex++];
                     string desc = chartMatrixPoint.Description;
                     // The series is matched to the point by title, which is the point's
                     // description, so remove and refresh find the same series.
@@ -364,7 +373,8 @@ namespace TalvaBex.ViewModels
                         series = new LineSeries()
                         {
                             Title = desc,
-                            RenderInLegend = true
+                            RenderInLegend = true,
+                            Color = OxyColor.FromArgb(color.A, color.R, color.G, color.B)
                         };
                         PlotModel.Series.Add(series);
                     }
