@@ -52,11 +52,11 @@ namespace TalvaBex.Models
         {
             // Decompress global data decompress
             byte[] decompressed = GZipCompression.DecopmressData(genSessionInfoModel.ExtraData);
-            // convert to string
-            string str = Encoding.UTF8.GetString(decompressed);
+            // convert to string; data that does not decompress (null) is read as no text
+            string str = Encoding.UTF8.GetString(decompressed ?? Array.Empty<byte>());
             // deserialize
             List<UniversalMatrixFileData>? universalBoardSettings = null;
-            // Bad JSON leaves ExtraData null instead of failing the whole conversion.
+            // Bad JSON, or no text, leaves ExtraData null instead of failing the whole conversion.
             try
             {
                 universalBoardSettings = JsonConvert.DeserializeObject<List<UniversalMatrixFileData>>(str);
