@@ -135,12 +135,11 @@ namespace Tests.NuCalc
         /// <summary>Eigenvalues of Symmetric: 3 and 3 ± √3; their sum is the trace, 9.</summary>
         private static void AreSymmetricEigenvalues(Complex[] eigen)
         {
-            double[] got = eigen.Select(c => c.Real).OrderBy(d => d).ToArray();
-            double[] want = { 3 - Math.Sqrt(3), 3, 3 + Math.Sqrt(3) };
-            for (int i = 0; i < 3; i++) Near(want[i], got[i], 1e-6);
+            AreEigenvalues(new[] { 3 - Math.Sqrt(3), 3, 3 + Math.Sqrt(3) }, eigen);
             Near(9, eigen.Aggregate(Complex.Zero, (s, c) => s + c), 1e-6);
         }
 
+        /// <summary>Compares the real parts, sorted, with the expected eigenvalues in ascending order.</summary>
         private static void AreEigenvalues(double[] want, Complex[] eigen)
         {
             double[] got = eigen.Select(c => c.Real).OrderBy(d => d).ToArray();

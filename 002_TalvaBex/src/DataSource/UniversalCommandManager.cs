@@ -152,16 +152,9 @@ namespace TalvaBex.DataSource
             // and any other answer as a timeout, so the write ends as failed.
             if(data is bool result)
             {
-                if(result)
+                if (result && writeFileCommand.BytesLeft > 0)
                 {
-                    if (writeFileCommand.BytesLeft > 0)
-                    {
-                        ContinueSendFileData(false);
-                    }
-                    else
-                    {
-                        OnCommmandResultObtained(CommandType.UniversalMatrixWriteFileCommand, CommandResultType.Response, data);
-                    }
+                    ContinueSendFileData(false);
                 }
                 else
                 {
@@ -221,16 +214,9 @@ namespace TalvaBex.DataSource
             writeGlobalConfigurationCommand.SetState(CommandState.Finished);
             if (data is bool result)
             {
-                if (result)
+                if (result && writeGlobalConfigurationCommand.BytesLeft > 0)
                 {
-                    if (writeGlobalConfigurationCommand.BytesLeft > 0)
-                    { 
-                        ContinueSendFileData(true);
-                    }
-                    else
-                    {
-                        OnCommmandResultObtained(CommandType.UniversalMatrixWriteGlobalConfiguration, CommandResultType.Response, data);
-                    }
+                    ContinueSendFileData(true);
                 }
                 else
                 {
