@@ -27,9 +27,9 @@ namespace MCDet
                 // or Determinant lands in the catch below, so rslt keeps its previous matrix.
                 System.Numerics.Complex det = ope1.GetMatrix().Determinant();
                 // The scalar result is wrapped as a 1×1 matrix because rslt displays matrices.
-                matrix tmp = new matrix(1, 1, false);
-                tmp[0, 0] = det;
-                rslt.SetMatrix(tmp);
+                matrix detMatrix = new matrix(1, 1, false);
+                detMatrix[0, 0] = det;
+                rslt.SetMatrix(detMatrix);
             }
             catch (Exception ex)
             {
