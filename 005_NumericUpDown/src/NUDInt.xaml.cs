@@ -22,7 +22,6 @@ namespace NumericUpDown
             // it once; the setter writes tb.Text itself to keep the box in step.
             tb.SetBinding(TextBox.TextProperty, binding);
         }
-        // Fields
         private int _Value = 1;
 
         public int Value
