@@ -16,8 +16,7 @@ namespace MatrixCalculator {
 
 			try {
 				Assembly dll = Assembly.LoadFrom(dllpath);
-				dll.GetTypes();
-				bool flag = false;
+				bool found = false;
 				// When several public concrete classes implement IButton, the last one found sets
 				// classname, fullpath and ibutton.
 				foreach (var cls in dll.GetTypes()) {					
@@ -26,12 +25,12 @@ namespace MatrixCalculator {
 						classname = cls.FullName;
 						fullpath = dllpath;
 						ibutton = (IButton)dll.CreateInstance(classname);
-						flag = true;
+						found = true;
 					}
 				}
 
 				// If the interface is not implemented
-				if (!flag) {
+				if (!found) {
 					throw new Exception();
 				}
 			}

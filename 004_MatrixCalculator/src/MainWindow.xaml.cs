@@ -63,7 +63,7 @@ namespace MatrixCalculator {
 			dll.ibutton.ope2 = viewer2;
 			dll.ibutton.rslt = result;
 			// Grid에서 비어있는 버튼을 찾아서 ibutton을 할당
-			bool flag = false;
+			bool placed = false;
 			// Rows 0 to 2 and columns 1 to 5 give 15 cells; when all are taken the button keeps
 			// Grid position 0,0 and row and col stay 0.
 			for (int i = 0; i < gButton.RowDefinitions.Count; i++) {
@@ -73,11 +73,11 @@ namespace MatrixCalculator {
 						Grid.SetRow(dll.ibutton.button, i);
 						dll.row = i;
 						dll.col = j;
-						flag = true;
+						placed = true;
 						break;
 					}
 				}
-				if (flag) {
+				if (placed) {
 					break;
 				}
 			}
