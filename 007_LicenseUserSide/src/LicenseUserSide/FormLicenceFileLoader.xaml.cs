@@ -107,8 +107,7 @@ namespace LicenseUserSide
         /// </summary>
         private void Event__MouseDown__TextBlock(object sender, System.Windows.Input.MouseButtonEventArgs args)
         {
-            var x = txtUID.Text;
-            Clipboard.SetDataObject(x);
+            Clipboard.SetDataObject(txtUID.Text);
             args.Handled = true;
 
             //В ClipBoard
