@@ -71,9 +71,9 @@ namespace MatrixView
             {
                 DataRow dr = dt.NewRow();
                 dr["row"] = i;
-                for (int j = 0; j < Mat?.col_size; j++)
+                for (int j = 0; j < Mat.col_size; j++)
                 {
-                    dr[j.ToString()] = Mat?[i, j];
+                    dr[j.ToString()] = Mat[i, j];
                 }
                 dt.Rows.Add(dr);
             }
@@ -92,10 +92,10 @@ namespace MatrixView
                 // For "(1.5, -2)" this gives "1.5" and " -2", which becomes Complex(1.5, -2). Any
                 // parts after the second are ignored. The grid shows a decimal point whatever the
                 // culture, so the parts are read the same way.
-                string[] sa = ((string)e.ProposedValue).Replace("(", "").Replace(")", "").Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                double a = double.Parse(sa[0], CultureInfo.InvariantCulture);
-                double ni = double.Parse(sa[1], CultureInfo.InvariantCulture);
-                e.ProposedValue = new Complex(a, ni);
+                string[] parts = ((string)e.ProposedValue).Replace("(", "").Replace(")", "").Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                double re = double.Parse(parts[0], CultureInfo.InvariantCulture);
+                double im = double.Parse(parts[1], CultureInfo.InvariantCulture);
+                e.ProposedValue = new Complex(re, im);
             }
             catch (Exception ex)
             {
@@ -154,12 +154,12 @@ namespace MatrixView
             if (ofd.ShowDialog() != true) return;
             try
             {
-                matrix tmp = matrix.Load(ofd.FileName);
+                matrix loaded = matrix.Load(ofd.FileName);
                 // These assignments each rebuild an empty grid through ValueChanged, so the loaded
                 // matrix is shown only by the SetMatrix call that follows.
-                nudCol.Value = tmp.col_size;
-                nudRow.Value = tmp.row_size;
-                SetMatrix(tmp);
+                nudCol.Value = loaded.col_size;
+                nudRow.Value = loaded.row_size;
+                SetMatrix(loaded);
             }
             catch (Exception ex)
             {
@@ -174,10 +174,10 @@ namespace MatrixView
                 try
                 {
                     // Only the first of several dropped files is opened.
-                    matrix tmp = matrix.Load(((string[])e.Data.GetData(DataFormats.FileDrop))[0]);
-                    nudCol.Value = tmp.col_size;
-                    nudRow.Value = tmp.row_size;
-                    SetMatrix(tmp);
+                    matrix loaded = matrix.Load(((string[])e.Data.GetData(DataFormats.FileDrop))[0]);
+                    nudCol.Value = loaded.col_size;
+                    nudRow.Value = loaded.row_size;
+                    SetMatrix(loaded);
                 }
                 catch (Exception ex)
                 {

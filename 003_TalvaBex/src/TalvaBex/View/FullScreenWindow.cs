@@ -19,7 +19,7 @@ namespace TalvaBex.View
 
             Background = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
 
-            KeyDown += Event_KeyDown__Windown;
+            KeyDown += Event__KeyDown__Window;
             MouseDown += Event__MouseDown__Window;
             Closing += Event__Closing__Window;
         }
@@ -28,11 +28,9 @@ namespace TalvaBex.View
         {
             // Only an element whose direct parent is a Panel is taken over; anything else leaves
             // the window unshown.
-            if (element != null && element.Parent is Panel element_parent)
+            if (element != null && element.Parent is Panel panel)
             {
                 Element = element;
-
-                var panel = element_parent as Panel;
                 ElementParent = panel;
 
                 // An element can have only one logical parent, so it must leave the panel before
@@ -47,7 +45,7 @@ namespace TalvaBex.View
 
         private void Event__Closing__Window(object sender, CancelEventArgs args)
         {
-            if (Element != null && ElementParent != null && ElementParent is Panel panel)
+            if (Element != null && ElementParent is Panel panel)
             {
                 // Detach it from the window first for the same reason; it rejoins the panel at the
                 // end of Children.
@@ -56,7 +54,7 @@ namespace TalvaBex.View
             }
         }
 
-        private void Event_KeyDown__Windown(object sender, KeyEventArgs args)
+        private void Event__KeyDown__Window(object sender, KeyEventArgs args)
         {
             Close();
         }

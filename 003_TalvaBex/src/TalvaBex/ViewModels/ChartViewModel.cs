@@ -55,7 +55,7 @@ namespace TalvaBex.ViewModels
                 // A standalone window has both ids 0; otherwise the title reads like "stream 3.2".
                 if (AnalogModuleId == 0 && StreamId == 0)
                 {
-                    return $"Matrix real-time values";
+                    return "Matrix real-time values";
                 }
                 else
                 {
@@ -142,7 +142,7 @@ namespace TalvaBex.ViewModels
             ChartData = chartData;
             Colors = colors;
 
-            var yAxis = new LinearAxis()
+            var xAxis = new LinearAxis()
             {
                 Position = AxisPosition.Bottom,
                 Title = "Time",
@@ -150,7 +150,7 @@ namespace TalvaBex.ViewModels
                 MajorGridlineStyle = LineStyle.Solid,
                 MinorGridlineStyle = LineStyle.None,
             };
-            var xAxis = new LinearAxis()
+            var yAxis = new LinearAxis()
             {
                 Position = AxisPosition.Left,
                 Title = "Value",
@@ -162,8 +162,8 @@ namespace TalvaBex.ViewModels
             AnalogModuleId = analogModuleId;
             // Title depends on the ids, so it is read only after they are assigned.
             PlotModel = new PlotModel() { Title = Title };
-            PlotModel.Axes.Add(yAxis);
             PlotModel.Axes.Add(xAxis);
+            PlotModel.Axes.Add(yAxis);
             PlotModel.Legends.Add(
                     new Legend()
                     {
@@ -200,7 +200,7 @@ namespace TalvaBex.ViewModels
                 OverwritePrompt = true
             };
             // A cancelled dialog writes nothing.
-            if (!(filedialog.ShowDialog() == DialogResult.OK)) return;
+            if (filedialog.ShowDialog() != DialogResult.OK) return;
             var fileName = filedialog.FileName;
 
             // The format is picked by the extension the chosen file name ends with.
@@ -391,7 +391,7 @@ namespace TalvaBex.ViewModels
                     }
                     var calibrationData = sessionInfo.CalibrationData;
 
-                    ((series as LineSeries).Points).Clear();
+                    (series as LineSeries).Points.Clear();
                     // Calibration coefficient and offset apply only when the session enables value
                     // mapping; otherwise values are requested with coefficient 1 and offset 0.
                     if (calibrationData != null && calibrationData.EnableValueMapping)
