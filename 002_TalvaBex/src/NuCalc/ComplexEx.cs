@@ -7,7 +7,6 @@ namespace NuCalc
         /// </summary>
         public static string ToString(this System.Numerics.Complex c, string str)
         {
-            c.ToString();
             return "hoge";
         }
     }

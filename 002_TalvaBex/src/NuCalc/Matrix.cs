@@ -26,7 +26,7 @@ namespace NuCalc
 
     public class Matlib
     {
-        #region balancing ok
+        #region balancing
         /// <summary>
         /// A行列を行列変形
         /// </summary>
@@ -130,17 +130,17 @@ namespace NuCalc
         {
             // The result is the transpose of the cofactors (the adjugate), so its size is col ×
             // row, and each cofactor (i, j) is stored at [j, i].
-            matrix anssmat = new matrix(x.col_size, x.row_size, false);
+            matrix adjugate = new matrix(x.col_size, x.row_size, false);
             for (int i = 0; i < x.row_size; i++)
             {
                 for (int j = 0; j < x.col_size; j++)
                 {
                     // Each entry computes one determinant of size n−1, so this costs n²
                     // eliminations.
-                    anssmat[j, i] = Cofactor(x, i, j);
+                    adjugate[j, i] = Cofactor(x, i, j);
                 }
             }
-            return anssmat;
+            return adjugate;
         }
         #endregion
 
@@ -307,17 +307,17 @@ namespace NuCalc
 
         public static matrix SimultaneousEquations(matrix a, matrix b)
         {
-            var ff = ForwardElimination(a, b);
+            var forward = ForwardElimination(a, b);
 
             // 後退代入
-            BackwardSubstitution(ff.a, ff.b, ff.pret);
+            BackwardSubstitution(forward.a, forward.b, forward.pret);
 
             // 代入し終えたb行列は、対角化される前の行列に近似されるようになっている。
-            for (int i = 0; i < ff.bret.col_bret.Length; i++)
+            for (int i = 0; i < forward.bret.col_bret.Length; i++)
             {
-                ff.b.RowTimes(i, 1 / ff.bret.col_bret[i].coef);
+                forward.b.RowTimes(i, 1 / forward.bret.col_bret[i].coef);
             }
-            return ff.b;
+            return forward.b;
         }
 
         /// <summary>
@@ -868,15 +868,11 @@ namespace NuCalc
         {
             get
             {
-                int i = index.row;
-                int j = index.col;
-                return this[i, j];
+                return this[index.row, index.col];
             }
             set
             {
-                int i = index.row;
-                int j = index.col;
-                this[i, j] = value;
+                this[index.row, index.col] = value;
             }
         }
         public Complex this[int row, int col]
@@ -908,15 +904,15 @@ namespace NuCalc
             transposed = Transposed;
         }
 
-        public matrix(matrix orz)
+        public matrix(matrix source)
         {
             // The transposed flag is copied together with the raw storage, so the copy keeps the
             // same orientation.
-            this.transposed = orz.transposed;
-            elem = new vect[orz.elem.Length];
-            for (int i = 0; i < orz.elem.Length; i++)
+            this.transposed = source.transposed;
+            elem = new vect[source.elem.Length];
+            for (int i = 0; i < source.elem.Length; i++)
             {
-                elem[i] = new vect(orz.elem[i]);
+                elem[i] = new vect(source.elem[i]);
             }
         }
 
@@ -1400,8 +1396,8 @@ namespace NuCalc
         {
             StreamReader sr = new StreamReader(filename);
 
-            bool flag = false;
-            List<string[]> strex = new List<string[]>();
+            bool headerFound = false;
+            List<string[]> rows = new List<string[]>();
             while (sr.EndOfStream == false)
             {
                 string buffer = sr.ReadLine();
@@ -1410,37 +1406,36 @@ namespace NuCalc
 
                 if (buffer.Length == "matrix:".Length && buffer.StartsWith("matrix:") == true)
                 {
-                    flag = true;
+                    headerFound = true;
                     continue;
                 }
-                if (flag == false) continue;
+                if (headerFound == false) continue;
 
                 // Splitting on commas also splits each "(re, im)", so pairs are rejoined; a row
                 // with an odd number of pieces loses its last piece.
-                string[] vector = buffer.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                string[] b = new string[vector.Length / 2];
-                for (int i = 0; i < b.Length; i++)
+                string[] pieces = buffer.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                string[] entries = new string[pieces.Length / 2];
+                for (int i = 0; i < entries.Length; i++)
                 {
-                    b[i] = vector[2 * i] + "," + vector[2 * i + 1];
+                    entries[i] = pieces[2 * i] + "," + pieces[2 * i + 1];
                 }
 
-                strex.Add(b);
+                rows.Add(entries);
             }
             sr.Close();
 
             // The column count comes from the first row; a file with no data rows fails here.
-            matrix ret = new matrix(strex.Count, strex[0].Length, false);
+            matrix ret = new matrix(rows.Count, rows[0].Length, false);
             for (int i = 0; i < ret.row_size; i++)
             {
                 for (int j = 0; j < ret.col_size; j++)
                 {
-                    string[] coef = strex[i][j].Replace("(", "").Replace(")", "").Split(
+                    string[] coef = rows[i][j].Replace("(", "").Replace(")", "").Split(
                         new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                     // Read with a decimal point, whatever the culture, as Save writes them.
                     double re = double.Parse(coef[0], CultureInfo.InvariantCulture);
                     double im = double.Parse(coef[1], CultureInfo.InvariantCulture);
-                    Complex c = new Complex(re, im);
-                    ret[i, j] = c;
+                    ret[i, j] = new Complex(re, im);
                 }
             }
 

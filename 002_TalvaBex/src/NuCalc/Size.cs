@@ -21,7 +21,6 @@ namespace NuCalc
         {
             this.row_size = RowSize;
             this.col_size = ColSize;
-            return;
         }
 
         public static bool operator ==(Size x, Size y)

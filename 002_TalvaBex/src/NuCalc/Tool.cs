@@ -23,16 +23,16 @@ namespace NuCalc
                 if (row.StartsWith("#")) continue;  // Checking if the row is a comment row or not.
                 // Removing empty entries drops blank lines entirely and turns "1,,2" into two
                 // values.
-                string[] str = row.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries); //Splitting the string.
-                if(str.Length>=1)
+                string[] cells = row.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries); //Splitting the string.
+                if(cells.Length>=1)
                 {
-                    vect v = new vect(str.Length); // Creating a new vector.
-                    for(int i=0; i<str.Length; i++)
+                    vect v = new vect(cells.Length); // Creating a new vector.
+                    for(int i=0; i<cells.Length; i++)
                     {
                         // Values are read with a decimal point, whatever the culture, and
                         // non-numeric text throws FormatException. The imaginary part is always
                         // zero.
-                        v[i] = new System.Numerics.Complex(double.Parse(str[i], CultureInfo.InvariantCulture), 0);
+                        v[i] = new System.Numerics.Complex(double.Parse(cells[i], CultureInfo.InvariantCulture), 0);
                     }
                     vs.Add(v); // Add to a list.
                 }
