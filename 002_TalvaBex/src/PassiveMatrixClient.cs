@@ -1086,9 +1086,9 @@ namespace TalvaBex
         /// </summary>
         private void OnResponse_ReadFirmwareVersion(object data)
         {
-            if (data is string frimwareVersion)
+            if (data is string firmwareVersion)
             {
-                FirmwareVersionReceived?.Invoke(frimwareVersion);
+                FirmwareVersionReceived?.Invoke(firmwareVersion);
             }
         }
         private void OnTimeout_ReadFirmwareVersion()

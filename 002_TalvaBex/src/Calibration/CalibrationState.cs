@@ -36,9 +36,9 @@ public class CalibrationState : ICloneable
 
     private string stateName = string.Empty;
 
-    public CalibrationState(int width, int heigth)
+    public CalibrationState(int width, int height)
     {
-        data = new uint[width, heigth];
+        data = new uint[width, height];
     }
 
     public uint this[int row, int column]

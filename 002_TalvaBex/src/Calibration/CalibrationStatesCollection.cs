@@ -134,12 +134,12 @@ namespace TalvaBex.Calibration
         /// </summary>
         public int DetectBytesPersValuesLength()
         {
-            var bytesPersValue = 2;
+            var bytesPerValue = 2;
             foreach (var state in calibrationStates)
             {
                 if (state.AdcReferenceValue >= 0x0000FFFF)
                 {
-                    bytesPersValue = 4;
+                    bytesPerValue = 4;
                     break;
                 }
                 for (int i = 0; i < state.Width; i++)
@@ -148,14 +148,14 @@ namespace TalvaBex.Calibration
                     {
                         if (state[j, i] >= 0x0000FFFF)
                         {
-                            bytesPersValue = 4;
+                            bytesPerValue = 4;
                             break;
                         }
                     }
                 }
             }
-            BytesPerValue = bytesPersValue;
-            return bytesPersValue;
+            BytesPerValue = bytesPerValue;
+            return bytesPerValue;
         }
         /// <summary>
         /// Clear does not renumber states, but the list is empty afterwards anyway.

@@ -117,14 +117,14 @@ namespace TalvaBex.DataBuffer
             T[] resultData;
             var size = DataLenghtInBuffer;
             resultData = new T[size];
-            var ri = readIndex;
+            var index = readIndex;
             for (var i = 0; i < size; i++)
             {
-                resultData[i] = GetValueFromBufferWithoutExtracting(ri);
-                ri++;
-                if (ri > bufferEndIndex)
+                resultData[i] = GetValueFromBufferWithoutExtracting(index);
+                index++;
+                if (index > bufferEndIndex)
                 {
-                    ri = 0;
+                    index = 0;
                 }
             }
 
@@ -175,16 +175,16 @@ namespace TalvaBex.DataBuffer
         public IEnumerator<T> GetEnumerator()
         {
             var data = new List<T>();
-            var ri = readIndex;
+            var index = readIndex;
             for (int i = 0; i < DataLenghtInBuffer; i++)
             {
                 if (bufferFreeSpace < bufferLength)
                 {
-                    T nextData = internalData[ri++];
+                    T nextData = internalData[index++];
                     data.Add(nextData);
-                    if (ri > bufferEndIndex)
+                    if (index > bufferEndIndex)
                     {
-                        ri = 0;
+                        index = 0;
                     }
                 }
             }
@@ -194,16 +194,16 @@ namespace TalvaBex.DataBuffer
         IEnumerator IEnumerable.GetEnumerator()
         {
             var data = new List<T>();
-            var ri = readIndex;
+            var index = readIndex;
             for (int i = 0; i < DataLenghtInBuffer; i++)
             {
                 if (bufferFreeSpace < bufferLength)
                 {
-                    T nextData = internalData[ri++];
+                    T nextData = internalData[index++];
                     data.Add(nextData);
-                    if (ri > bufferEndIndex)
+                    if (index > bufferEndIndex)
                     {
-                        ri = 0;
+                        index = 0;
                     }
                 }
             }

@@ -17,16 +17,16 @@ namespace TalvaBex.DataCompression
         /// </summary>
         public static byte[] CompressData(byte[] data)
         {
-            var arrOut = Array.Empty<byte>();
-            var msi = new MemoryStream();
+            var output = Array.Empty<byte>();
+            var memoryStream = new MemoryStream();
             try
             {
                 // leaveOpen is true, so closing the deflate stream flushes the final block while
-                // msi stays readable for ToArray.
-                var deflateStream = new DeflateStream(msi, CompressionMode.Compress, true);
+                // memoryStream stays readable for ToArray.
+                var deflateStream = new DeflateStream(memoryStream, CompressionMode.Compress, true);
                 deflateStream.Write(data, 0, data.Length);
                 deflateStream.Close();
-                arrOut = msi.ToArray();
+                output = memoryStream.ToArray();
             }
             catch
             {
@@ -34,14 +34,14 @@ namespace TalvaBex.DataCompression
             }
             finally
             {
-                if (msi != null)
+                if (memoryStream != null)
                 {
-                    msi.Close();
-                    msi.Dispose();
+                    memoryStream.Close();
+                    memoryStream.Dispose();
                 }
             }
 
-            return arrOut;
+            return output;
         }
 
         /// <summary>
@@ -50,34 +50,34 @@ namespace TalvaBex.DataCompression
         /// </summary>
         public static byte[] DecompressData(byte[] data)
         {
-            var arrOut = Array.Empty<byte>();
-            if (data == null) return arrOut;
-            var msi = new MemoryStream();
+            var output = Array.Empty<byte>();
+            if (data == null) return output;
+            var memoryStream = new MemoryStream();
             DeflateStream deflateStream = null;
-            msi.Write(data, 0, data.Length);
-            msi.Position = 0;
+            memoryStream.Write(data, 0, data.Length);
+            memoryStream.Position = 0;
             try
             {
-                deflateStream = new DeflateStream(msi, CompressionMode.Decompress);
+                deflateStream = new DeflateStream(memoryStream, CompressionMode.Decompress);
                 // The starting buffer is the input length plus 10240 bytes; ReadAllBytesFromStream
                 // enlarges it when the data does not fit.
                 var dataBuffer = new byte[data.Length + 10240];
                 var readDataLength = ReadAllBytesFromStream(deflateStream, ref dataBuffer);
                 var i = readDataLength;
-                arrOut = new byte[readDataLength];
-                Array.Copy(dataBuffer, 0, arrOut, 0, readDataLength);
+                output = new byte[readDataLength];
+                Array.Copy(dataBuffer, 0, output, 0, readDataLength);
                 deflateStream.Close();
             }
             catch
             {
-                arrOut = null;
+                output = null;
             }
             finally
             {
-                if (msi != null)
+                if (memoryStream != null)
                 {
-                    msi.Close();
-                    msi.Dispose();
+                    memoryStream.Close();
+                    memoryStream.Dispose();
                 }
 
                 if (deflateStream != null)
@@ -87,7 +87,7 @@ namespace TalvaBex.DataCompression
                 }
             }
 
-            return arrOut;
+            return output;
         }
         /// <summary>
         /// Reads in 1024-byte chunks until Read returns 0, and grows the buffer by 2048 whenever

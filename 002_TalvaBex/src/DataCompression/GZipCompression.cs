@@ -14,61 +14,61 @@ namespace TalvaBex.DataCompression
 
         public static byte[] CompressData(byte[] data)
         {
-            var arrOut = Array.Empty<byte>();
-            var msi = new MemoryStream();
+            var output = Array.Empty<byte>();
+            var memoryStream = new MemoryStream();
             try
             {
-                // leaveOpen is true, so Close writes the gzip trailer without closing msi before
+                // leaveOpen is true, so Close writes the gzip trailer without closing memoryStream before
                 // ToArray.
-                var gzipStream = new GZipStream(msi, CompressionMode.Compress, true);
+                var gzipStream = new GZipStream(memoryStream, CompressionMode.Compress, true);
                 gzipStream.Write(data, 0, data.Length);
                 gzipStream.Close();
-                arrOut = msi.ToArray();
+                output = memoryStream.ToArray();
             }
             catch
             {
             }
             finally
             {
-                if (msi != null)
+                if (memoryStream != null)
                 {
-                    msi.Close();
-                    msi.Dispose();
+                    memoryStream.Close();
+                    memoryStream.Dispose();
                 }
             }
 
-            return arrOut;
+            return output;
         }
 
         public static byte[] DecopmressData(byte[] data)
         {
-            var arrOut = Array.Empty<byte>();
-            if (data == null) return arrOut;
-            var msi = new MemoryStream();
+            var output = Array.Empty<byte>();
+            if (data == null) return output;
+            var memoryStream = new MemoryStream();
             GZipStream gzipStream = null;
-            msi.Write(data, 0, data.Length);
-            msi.Position = 0;
+            memoryStream.Write(data, 0, data.Length);
+            memoryStream.Position = 0;
             try
             {
-                gzipStream = new GZipStream(msi, CompressionMode.Decompress);
+                gzipStream = new GZipStream(memoryStream, CompressionMode.Decompress);
                 // This buffer is only a first guess; the reader grows it as needed and passes it
                 // back by ref.
                 var dataBuffer = new byte[data.Length + 10240];
                 var readDataLength = ReadAllBytesFromStream(gzipStream, ref dataBuffer);
                 var i = readDataLength;
-                arrOut = new byte[readDataLength];
-                Array.Copy(dataBuffer, 0, arrOut, 0, readDataLength);
+                output = new byte[readDataLength];
+                Array.Copy(dataBuffer, 0, output, 0, readDataLength);
             }
             catch
             {
-                arrOut = null;
+                output = null;
             }
             finally
             {
-                if (msi != null)
+                if (memoryStream != null)
                 {
-                    msi.Close();
-                    msi.Dispose();
+                    memoryStream.Close();
+                    memoryStream.Dispose();
                 }
 
                 if (gzipStream != null)
@@ -79,7 +79,7 @@ namespace TalvaBex.DataCompression
             }
 
 
-            return arrOut;
+            return output;
         }
 
         /// <summary>

@@ -323,25 +323,25 @@ namespace TalvaBex.DataCompression
                     var phraseNumber = ProtocolHelper.GetInt16(bytesNumber, 0);
                     counter += 2;
 
-                    var repeatedPackagesNumberS = 0;
+                    var repeatedPackagesNumber = 0;
                     if (phraseIndex < 0)
                     {
                         phraseIndex *= -1;
-                        repeatedPackagesNumberS = data[counter];
+                        repeatedPackagesNumber = data[counter];
                         counter++;
                     }
 
-                    if (repeatedPackagesNumberS > 0)
+                    if (repeatedPackagesNumber > 0)
                     {
                         var dictionaryDataStore = dictionaryBuffer.GetDataCopyFromBuffer();
-                        for (var i = 0; i < repeatedPackagesNumberS; i++)
+                        for (var i = 0; i < repeatedPackagesNumber; i++)
                         {
                             var dictionaryReadingIndex = dictionarySize - phraseIndex;
                             Array.Copy(dictionaryDataStore, dictionaryReadingIndex,
                                 outputData, index + i * phraseNumber, phraseNumber);
                         }
 
-                        index += repeatedPackagesNumberS * phraseNumber;
+                        index += repeatedPackagesNumber * phraseNumber;
                     }
                     else
                     {

@@ -100,8 +100,7 @@ namespace TalvaBex.Helpers
         {
             // The invariant culture keeps the full month name in English whatever the user's
             // locale, so group names stay stable.
-            string uString = $"{date.Year}, {date.ToString("MMMMM", CultureInfo.InvariantCulture)}";
-            return uString;
+            return $"{date.Year}, {date.ToString("MMMMM", CultureInfo.InvariantCulture)}";
         }
 
         private string GetDayString(DateTime date)

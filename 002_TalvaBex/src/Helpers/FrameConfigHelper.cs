@@ -175,8 +175,7 @@ namespace TalvaBex.Helpers
         {
             var name = AppSettings.Default.FrameName;
             var helper = new FrameConfigHelper(hardwareType);
-            var framecfg = helper.Get(name);
-            return framecfg;
+            return helper.Get(name);
         }
 
         /// <summary>

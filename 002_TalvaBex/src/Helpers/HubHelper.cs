@@ -125,14 +125,14 @@ namespace TalvaBex.Helpers
 
                 var sample = currentPackage.ToDataSample();
 
-                var json2 = new JsonHubFrameModel
+                var frameModel = new JsonHubFrameModel
                 {
                     StartTime = startTime.ToString("dd-MM-yyyy HH:mm:ss"),
                     CurrentFrameTimestamp = (float)sample.TimestampMilliseconds,
                     FrameData = currentPackage.ToDataSample().FrameData,
                 };
 
-                json = JsonConvert.SerializeObject(json2);
+                json = JsonConvert.SerializeObject(frameModel);
             }
             else
             {

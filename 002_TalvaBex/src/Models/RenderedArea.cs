@@ -9,7 +9,7 @@ public struct RenderedArea
     private readonly double x;
     private readonly double y;
     private readonly double width;
-    private readonly double heigth;
+    private readonly double height;
 
     private double borderWidth;
 
@@ -38,10 +38,10 @@ public struct RenderedArea
         {
             if (DisplayLayout == Enumerations.DisplayLayout.Horizontal)
             {
-                return heigth;
+                return height;
             }
 
-            return (heigth - 2 * borderWidth) < 0 ? heigth : (heigth - 2 * borderWidth);
+            return (height - 2 * borderWidth) < 0 ? height : (height - 2 * borderWidth);
         }
     }
 
@@ -59,17 +59,17 @@ public struct RenderedArea
     public System.Drawing.RectangleF BorderDimension =>
         new System.Drawing.RectangleF(
             new System.Drawing.PointF((float)x, (float)y),
-            new System.Drawing.SizeF((float)width, (float)heigth));
+            new System.Drawing.SizeF((float)width, (float)height));
 
     public RenderedArea(
-        double x, double y, double width, double heigth, 
+        double x, double y, double width, double height, 
         Enumerations.DisplayLayout displayLayout,
         double borderWidth = 0)
     {
         this.x = x;
         this.y = y;
         this.width = width;
-        this.heigth = heigth;
+        this.height = height;
         this.borderWidth = borderWidth;
 
         DisplayLayout = displayLayout;

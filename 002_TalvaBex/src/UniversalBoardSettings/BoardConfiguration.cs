@@ -201,13 +201,13 @@ public class BoardConfigurationItem
             // Expects a string array with at least one element; an empty array throws on vals[0].
             // ["1","2","3"] becomes "1.2.3".
             string[] vals = (string[])parameterValue;
-            string tmpv = vals[0];
+            string joined = vals[0];
             for (int i = 1; i < vals.Length; i++)
             {
-                tmpv += "." + vals[i];
+                joined += "." + vals[i];
             }
 
-            this.ParameterValue = tmpv;
+            this.ParameterValue = joined;
         }
         else if (ParameterType == BoardConfigurationsHelper.ConfigStringDataType)
         {

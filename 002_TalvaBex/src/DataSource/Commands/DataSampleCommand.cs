@@ -17,19 +17,19 @@ namespace TalvaBex.DataSource.Commands
             // With no session the expected length is 0, so every frame fails the length check.
             if (session == null) return 0;
 
-            int packagelenght;
+            int packageLength;
 
             if (!(session.AdcResolutionBits > 16))
             {
                 // Payload size is (width - ShiftX) * (height - ShiftY) values, at 2 bytes each up
                 // to 16-bit ADC resolution and 4 bytes above that, plus 19 header bytes.
-                packagelenght = AdditionalDataBeforeDataFrameDataDefaultMatrixOffset + 2 * (session.MatrixWidth - session.ShiftX) * (session.MatrixHeight - session.ShiftY);
+                packageLength = AdditionalDataBeforeDataFrameDataDefaultMatrixOffset + 2 * (session.MatrixWidth - session.ShiftX) * (session.MatrixHeight - session.ShiftY);
             }
             else
             {
-                packagelenght = AdditionalDataBeforeDataFrameDataDefaultMatrixOffset + 4 * (session.MatrixWidth - session.ShiftX) * (session.MatrixHeight - session.ShiftY);
+                packageLength = AdditionalDataBeforeDataFrameDataDefaultMatrixOffset + 4 * (session.MatrixWidth - session.ShiftX) * (session.MatrixHeight - session.ShiftY);
             }
-            return packagelenght;
+            return packageLength;
         }
 
         protected override bool ParseResponse(byte[] data, out object result)
@@ -53,37 +53,37 @@ namespace TalvaBex.DataSource.Commands
                         // The stopwatch restarts only for frames that pass the header check.
                         RestartCommandStopwatch();
 
-                        var datapkg = new FrameDataProcessing.DataSamplePackage(session, data);
+                        var samplePackage = new FrameDataProcessing.DataSamplePackage(session, data);
 
-                        int width = datapkg.Width;
-                        int height = datapkg.Height;
-                        int bytesperval = datapkg.BytesPerValue;
+                        int width = samplePackage.Width;
+                        int height = samplePackage.Height;
+                        int bytesPerValue = samplePackage.BytesPerValue;
 
-                        if (data.Length > AdditionalDataBeforeDataFrameDataDefaultMatrixOffset + width * height * bytesperval)
+                        if (data.Length > AdditionalDataBeforeDataFrameDataDefaultMatrixOffset + width * height * bytesPerValue)
                         {
                             result = null;
                             return false;
                         }
 
-                        uint valmask;
-                        if (bytesperval == 2)
+                        uint valueMask;
+                        if (bytesPerValue == 2)
                         {
                             // The mask marks bits that must be zero. For example, 12-bit data
                             // gives 0x0FFF | 0xB000 = 0xBFFF, inverted and limited to 16 bits this
                             // is 0x4000, so a set bit 14 rejects the frame.
-                            valmask = (uint)((1 << datapkg.AdcResolutionBits) - 1);
-                            valmask |= 0xB000;
-                            valmask = ~valmask;
-                            valmask &= 0xFFFF;
+                            valueMask = (uint)((1 << samplePackage.AdcResolutionBits) - 1);
+                            valueMask |= 0xB000;
+                            valueMask = ~valueMask;
+                            valueMask &= 0xFFFF;
                         }
                         else
                         {
-                            valmask = (uint)((1 << datapkg.AdcResolutionBits) - 1);
-                            valmask |= 0xB0000000;
-                            valmask = ~valmask;
+                            valueMask = (uint)((1 << samplePackage.AdcResolutionBits) - 1);
+                            valueMask |= 0xB0000000;
+                            valueMask = ~valueMask;
                             // Only 16 bits are read per value below, so the 4-byte case also
                             // checks just the low half of each value.
-                            valmask &= 0xFFFF;
+                            valueMask &= 0xFFFF;
                         }
 
 
@@ -92,8 +92,8 @@ namespace TalvaBex.DataSource.Commands
                         {
                             try
                             {
-                                uint v = ProtocolHelper.GetUInt16(data, AdditionalDataBeforeDataFrameDataDefaultMatrixOffset + bytesperval * i);
-                                if((v & valmask) != 0)
+                                uint v = ProtocolHelper.GetUInt16(data, AdditionalDataBeforeDataFrameDataDefaultMatrixOffset + bytesPerValue * i);
+                                if((v & valueMask) != 0)
                                 {
                                     result = null;
                                     return false;
@@ -105,7 +105,7 @@ namespace TalvaBex.DataSource.Commands
                                 return false;
                             }
                         }
-                        result = datapkg;
+                        result = samplePackage;
 
                         return true;
                     }

@@ -65,16 +65,16 @@ namespace TalvaBex.DataSource.Commands
                 buf = new byte[28];
                 msAdcReferences.Read(buf, 0, 28);
 
-                int strendindex = 0;
+                int nameLength = 0;
                 for (int i = 0; i < 28; i++)
                 {
                     if (buf[i] == 0x00) break;
-                    strendindex++;
+                    nameLength++;
                 }
 
                 // The name is cut at its first NUL. If no NUL appears within 28 bytes, all 28 are
                 // kept.
-                Array.Resize(ref buf, strendindex);
+                Array.Resize(ref buf, nameLength);
 
                 var measureUnitName = Encoding.UTF8.GetString(buf);
 
@@ -116,12 +116,12 @@ namespace TalvaBex.DataSource.Commands
                 resultTable.MeasureOffset = measureOffset;
                 resultTable.MeasureUnitName = measureUnitName;
 
-                for (int refnr = 0; refnr < referenceValuesCount; refnr++)
+                for (int referenceIndex = 0; referenceIndex < referenceValuesCount; referenceIndex++)
                 {
                     CalibrationState state = new CalibrationState(width, height)
                     {
-                        AdcReferenceValue = refvals[refnr],
-                        StateName = $"State {refnr}"
+                        AdcReferenceValue = refvals[referenceIndex],
+                        StateName = $"State {referenceIndex}"
                     };
 
                     // Pixels are read column by column (x outer, y inner), the order the write

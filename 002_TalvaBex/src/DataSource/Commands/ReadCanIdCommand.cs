@@ -58,14 +58,14 @@ namespace TalvaBex.DataSource.Commands
         {
             if (id == null) throw new ArgumentNullException("CAN ID");
 
-            var datarr = ProtocolHelper.GetBytes(id.CanID);
-            var datarr1 = ProtocolHelper.GetBytes(id.CanID1);
-            var datarr2 = ProtocolHelper.GetBytes(id.CanID2);
-            var datarr3 = ProtocolHelper.GetBytes(id.CanID3);
-            var datarr4 = ProtocolHelper.GetBytes(id.CanID4);
+            var canIdBytes = ProtocolHelper.GetBytes(id.CanID);
+            var canId1Bytes = ProtocolHelper.GetBytes(id.CanID1);
+            var canId2Bytes = ProtocolHelper.GetBytes(id.CanID2);
+            var canId3Bytes = ProtocolHelper.GetBytes(id.CanID3);
+            var canId4Bytes = ProtocolHelper.GetBytes(id.CanID4);
             // The packet is opcode 0x07 and then the five IDs as 2-byte pairs, at the same offsets
             // ReadCanIdCommand parses.
-            return new byte[] { 0x07, datarr[0], datarr[1], datarr1[0], datarr1[1], datarr2[0], datarr2[1], datarr3[0], datarr3[1], datarr4[0], datarr4[1] };
+            return new byte[] { 0x07, canIdBytes[0], canIdBytes[1], canId1Bytes[0], canId1Bytes[1], canId2Bytes[0], canId2Bytes[1], canId3Bytes[0], canId3Bytes[1], canId4Bytes[0], canId4Bytes[1] };
         }
 
         protected override bool ParseResponse(byte[] data, out object result)

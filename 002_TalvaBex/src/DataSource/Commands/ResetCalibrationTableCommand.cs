@@ -24,11 +24,11 @@ namespace TalvaBex.DataSource.Commands
                 // At least 4 bytes are needed because byte 3 is read. Byte 1 is not used.
                 if (data[0] == 0x14 && data.Length > 3)
                 {
-                    byte matrixf = data[2];
+                    byte packetCount = data[2];
 
                     // Byte 2 counts 32-byte data packets, so the cell count is that number times
                     // 32. For example, 5 gives 160.
-                    int cellCount = matrixf * 32; //sizeof data packet is 32 bytes
+                    int cellCount = packetCount * 32; //sizeof data packet is 32 bytes
 
                     int cellsPerSecond = data[3];
 

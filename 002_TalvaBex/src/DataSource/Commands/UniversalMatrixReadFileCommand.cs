@@ -173,8 +173,7 @@ namespace TalvaBex.DataSource.Commands
                             try
                             {
                                 var inputJsonText = Encoding.UTF8.GetString(this.memoryStream.ToArray());
-                                var object_ = JsonConvert.DeserializeObject<FrameConfiguration>(inputJsonText);
-                                fileDataStruct.FileData = object_;
+                                fileDataStruct.FileData = JsonConvert.DeserializeObject<FrameConfiguration>(inputJsonText);
                                 fileDataStruct.FileBinaryData = this.memoryStream.ToArray();
                             }
                             catch

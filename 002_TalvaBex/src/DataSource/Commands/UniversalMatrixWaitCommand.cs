@@ -31,12 +31,12 @@ namespace TalvaBex.DataSource.Commands
                 Array.Copy(data, 1, batteryBytes, 0, 2);
                 int batteryValue = ProtocolHelper.GetUInt16(batteryBytes, 0);
 
-                byte[] frgData = new byte[data.Length - 2];
+                byte[] fragmentData = new byte[data.Length - 2];
                 uint crc16 = ProtocolHelper.GetUInt16(data, data.Length - 2);
-                Array.Copy(data, 0, frgData, 0, data.Length - 2);
-                uint calckCrc16 = Crc16Helper.ComputeCrc16(frgData, frgData.Length, 1);
+                Array.Copy(data, 0, fragmentData, 0, data.Length - 2);
+                uint calculatedCrc16 = Crc16Helper.ComputeCrc16(fragmentData, fragmentData.Length, 1);
 
-                if (crc16 == calckCrc16)
+                if (crc16 == calculatedCrc16)
                 {
                     // Each valid status packet restarts the stopwatch, which keeps the waiting
                     // command alive.

@@ -142,8 +142,8 @@ namespace TalvaBex.DataSource.Commands
 
             Array.Copy(this.fileDataStruct.FileBinaryData, this.commandDataIndex, result, commandHeaderLength, thisStepBytes);
 
-            ushort calckCrc16 = Crc16Helper.ComputeCrc16(result, result.Length - 2, 1);
-            byte[] crc16bytes = ProtocolHelper.GetBytes(calckCrc16);
+            ushort calculatedCrc16 = Crc16Helper.ComputeCrc16(result, result.Length - 2, 1);
+            byte[] crc16bytes = ProtocolHelper.GetBytes(calculatedCrc16);
 
             int crc16Position = commandHeaderLength + thisStepBytes;
             result[crc16Position] = crc16bytes[0];

@@ -45,24 +45,24 @@ namespace TalvaBex.DataSource.Commands
 
                 bytesPerValue = calibrationTable.DetectBytesPersValuesLength();
 
-                var refvals = calibrationTable.AdcReferenceValues;
+                var referenceValues = calibrationTable.AdcReferenceValues;
 
-                referenceTableBytes = new byte[bytesPerValue * refvals.Count];
+                referenceTableBytes = new byte[bytesPerValue * referenceValues.Count];
 
                 MemoryStream ms = new MemoryStream();
 
-                for (int i = 0; i < refvals.Count; i++)
+                for (int i = 0; i < referenceValues.Count; i++)
                 {
                     byte[] buff;
                     if (bytesPerValue == 2)
                     {
                         // Values are cut down to the detected width, so a value above the 16-bit
                         // range would be truncated when bytesPerValue is 2.
-                        buff = ProtocolHelper.GetBytes((ushort)refvals[i]);
+                        buff = ProtocolHelper.GetBytes((ushort)referenceValues[i]);
                     }
                     else
                     {
-                        buff = ProtocolHelper.GetBytes((uint)refvals[i]);
+                        buff = ProtocolHelper.GetBytes((uint)referenceValues[i]);
                     }
 
                     ms.Write(buff, 0, bytesPerValue);
@@ -71,19 +71,19 @@ namespace TalvaBex.DataSource.Commands
 
                 ms.SetLength(0);
 
-                var mnfl = calibrationTable.MatrixHeight;
-                var mcln = calibrationTable.MatrixWidth;
-                var statescount = calibrationTable.Count;
+                var matrixHeight = calibrationTable.MatrixHeight;
+                var matrixWidth = calibrationTable.MatrixWidth;
+                var statesCount = calibrationTable.Count;
 
-                pixelsValuesBytes = new byte[bytesPerValue * mnfl * mcln * statescount];
+                pixelsValuesBytes = new byte[bytesPerValue * matrixHeight * matrixWidth * statesCount];
 
                 foreach (var state in calibrationTable.ToList())
                 {
                     // Pixels are written column by column (x outer, y inner), the same order
                     // ReadCalibrationTableCommand reads them back.
-                    for (int x = 0; x < mcln; x++)
+                    for (int x = 0; x < matrixWidth; x++)
                     {
-                        for (int y = 0; y < mnfl; y++)
+                        for (int y = 0; y < matrixHeight; y++)
                         {
                             byte[] buff;
 
@@ -206,15 +206,15 @@ namespace TalvaBex.DataSource.Commands
                     result[2] = (byte)calibrationTable.MatrixHeight;
 
                     var buff = ProtocolHelper.GetBytes(calibrationTable.MeasureCoefficient);
-                    var buff2 = ProtocolHelper.GetBytes(calibrationTable.MeasureOffset);
-                    var buff3 = Encoding.UTF8.GetBytes(calibrationTable.MeasureUnitName);
+                    var offsetBytes = ProtocolHelper.GetBytes(calibrationTable.MeasureOffset);
+                    var unitNameBytes = Encoding.UTF8.GetBytes(calibrationTable.MeasureUnitName);
 
                     //no more than 28 
-                    if (buff3.Length > 28) Array.Resize(ref buff3, 28);
+                    if (unitNameBytes.Length > 28) Array.Resize(ref unitNameBytes, 28);
 
                     Array.Copy(buff, 0, result, 3, 4);
-                    Array.Copy(buff2, 0, result, 8, 4);
-                    Array.Copy(buff3, 0, result, 13, buff3.Length);
+                    Array.Copy(offsetBytes, 0, result, 8, 4);
+                    Array.Copy(unitNameBytes, 0, result, 13, unitNameBytes.Length);
 
                     result[pos++] = (byte)bytesPerValue;
                     result[pos++] = (byte)calibrationTable.Count;

@@ -171,10 +171,10 @@ namespace TalvaBex.DataSource.DataSourceInterface
             {
                 try
                 {
-                    var transporpackage = TalvaBex.Helpers.ProtocolHelper.PackageToTransport(package);
+                    var transportPackage = TalvaBex.Helpers.ProtocolHelper.PackageToTransport(package);
                     // The payload is framed by PackageToTransport before sending. BytesSent counts
                     // the unframed length, and a non-"Ok" error status is logged and fails the write.
-                    BleClient.WritePackage(currentDeviceId, ForceBallService, ForceBallProtocolDataCharacteristic, transporpackage, false);
+                    BleClient.WritePackage(currentDeviceId, ForceBallService, ForceBallProtocolDataCharacteristic, transportPackage, false);
                     var description = BleClient.GetError();
                     if (description != "Ok")
                     {

@@ -115,10 +115,10 @@ namespace TalvaBex.View.Cameras
         /// Object space movement
         /// </summary>
         /// <param name="direction">Direction of movement</param>
-        /// <param name="ammount">Ammount of movement along direction</param>
-        public void Move(Vector3 direction, float ammount)
+        /// <param name="amount">Amount of movement along direction</param>
+        public void Move(Vector3 direction, float amount)
         {
-            Position += direction * ammount;
+            Position += direction * amount;
         }
 
         public void LookRealTime(Vector3 direction, float time)
