@@ -245,13 +245,12 @@ namespace TalvaBex.Calibration
             set
             {
                 calibrationStates.Clear();
-                var values = value;
-                if (values == null) return;
-                for (var i = 0; i < values.Count; i++)
+                if (value == null) return;
+                for (var i = 0; i < value.Count; i++)
                 {
                     var newState = new CalibrationState(matrixWidth, matrixHeight)
                     {
-                        AdcReferenceValue = values[i],
+                        AdcReferenceValue = value[i],
                         StateNumber = i
                     };
                     calibrationStates.Add(newState);
@@ -261,8 +260,7 @@ namespace TalvaBex.Calibration
 
         public double ConvertToMeasuringUnit(double adcValue)
         {
-            double result = MeasureCoefficient * adcValue + MeasureOffset;
-            return result;
+            return MeasureCoefficient * adcValue + MeasureOffset;
         }
 
     }

@@ -59,13 +59,13 @@ namespace TalvaBex.DataCompression
         {
             if (data == null) return Array.Empty<byte>();
             InitializeDictionary();
-            byte[] encryptedData;
+            byte[] compressedData;
             // Worst case per literal record is 5 bytes of header and tail for at most 32 data
             // bytes, so 3x plus 100 is room enough with the default lengths.
             var outputData = new byte[3 * data.Length + 100];
             var inputDataIndex = 0;
             var outputDataIndex = 0;
-            var encryptedDataSize = 0;
+            var compressedDataSize = 0;
             try
             {
                 while (inputDataIndex < data.Length)
@@ -81,7 +81,7 @@ namespace TalvaBex.DataCompression
                         if (dataAvalable)
                         {
                             WriteData(fragmentLength, dictionaryDepth, data, ref inputDataIndex, outputData, ref outputDataIndex,
-                                ref encryptedDataSize);
+                                ref compressedDataSize);
                             break;
                         }
 
@@ -97,27 +97,23 @@ namespace TalvaBex.DataCompression
                             throw new ArgumentOutOfRangeException("lastDataFragmentSize",
                                 "Last data fragment size less then zero");
                         WriteData(lastDataFragmentSize, 0, data, ref inputDataIndex, outputData, ref outputDataIndex,
-                            ref encryptedDataSize);
+                            ref compressedDataSize);
                     }
                 }
 
-                encryptedData = new byte[4 + encryptedDataSize];
+                compressedData = new byte[4 + compressedDataSize];
                 // The original length is stored first so the decoder can size its output and know
                 // when to stop.
                 var arraySizeData = ProtocolHelper.GetBytes(data.Length);
-                Array.Copy(arraySizeData, 0, encryptedData, 0, 4);
-                Array.Copy(outputData, 0, encryptedData, 4, encryptedDataSize);
+                Array.Copy(arraySizeData, 0, compressedData, 0, 4);
+                Array.Copy(outputData, 0, compressedData, 4, compressedDataSize);
             }
             catch
             {
-                encryptedData = Array.Empty<byte>();
-            }
-            finally
-            {
-              
+                compressedData = Array.Empty<byte>();
             }
 
-            return encryptedData;
+            return compressedData;
         }
 
         /// <summary>
@@ -126,7 +122,7 @@ namespace TalvaBex.DataCompression
         /// input.
         /// </summary>
         private int WriteData(int phraseLength, int dictionaryDepth, byte[] inputData, ref int inputDataIndex,
-            byte[] encryptedData, ref int indexEncryptedData, ref int encryptedDataSize)
+            byte[] compressedData, ref int compressedDataIndex, ref int compressedDataSize)
         {
             if (phraseLength == 0) return 0;
             var writtenDataLength = 0;
@@ -151,35 +147,35 @@ namespace TalvaBex.DataCompression
             {
                 //Глубина словаря
                 var dictionaryDepthBytes = ProtocolHelper.GetBytes((short)dictionaryDepth);
-                Array.Copy(dictionaryDepthBytes, 0, encryptedData, indexEncryptedData, 2);
-                indexEncryptedData += 2;
-                encryptedDataSize += 2;
+                Array.Copy(dictionaryDepthBytes, 0, compressedData, compressedDataIndex, 2);
+                compressedDataIndex += 2;
+                compressedDataSize += 2;
                 //Длина фрагмента
                 var fragmentLengthData = ProtocolHelper.GetBytes((short)phraseLength);
-                Array.Copy(fragmentLengthData, 0, encryptedData, indexEncryptedData, 2);
-                indexEncryptedData += 2;
-                encryptedDataSize += 2;
+                Array.Copy(fragmentLengthData, 0, compressedData, compressedDataIndex, 2);
+                compressedDataIndex += 2;
+                compressedDataSize += 2;
                 //Данные фрагмента
                 for (var i = 0; i < phraseLength; i++)
                 {
-                    encryptedData[indexEncryptedData++] = inputData[inputDataIndex++];
+                    compressedData[compressedDataIndex++] = inputData[inputDataIndex++];
                 }
 
                 writtenDataLength = phraseLength;
-                encryptedDataSize += phraseLength;
+                compressedDataSize += phraseLength;
                 //Копирование данных в словарь
                 CopyDataToDictionary(writtenDataLength, inputDataIndex, inputData);
                 //Запись следующего байта
                 if (inputDataIndex < inputData.Length)
                 {
-                    encryptedData[indexEncryptedData++] = inputData[inputDataIndex++];
+                    compressedData[compressedDataIndex++] = inputData[inputDataIndex++];
                     writtenDataLength += 1;
-                    encryptedDataSize += 1;
+                    compressedDataSize += 1;
                 }
                 else
                 {
-                    encryptedData[indexEncryptedData++] = 0x00;
-                    encryptedDataSize += 1;
+                    compressedData[compressedDataIndex++] = 0x00;
+                    compressedDataSize += 1;
                 }
 
             }
@@ -187,29 +183,29 @@ namespace TalvaBex.DataCompression
             {
                 //Глубина словаря
                 var dictionaryDepthBytes = ProtocolHelper.GetBytes((short)(-dictionaryDepth));
-                Array.Copy(dictionaryDepthBytes, 0, encryptedData, indexEncryptedData, 2);
-                indexEncryptedData += 2;
-                encryptedDataSize += 2;
+                Array.Copy(dictionaryDepthBytes, 0, compressedData, compressedDataIndex, 2);
+                compressedDataIndex += 2;
+                compressedDataSize += 2;
                 //Длина фрагмента
                 var fragmentLengthData = ProtocolHelper.GetBytes((short)phraseLength);
-                Array.Copy(fragmentLengthData, 0, encryptedData, indexEncryptedData, 2);
-                indexEncryptedData += 2;
-                encryptedDataSize += 2;
+                Array.Copy(fragmentLengthData, 0, compressedData, compressedDataIndex, 2);
+                compressedDataIndex += 2;
+                compressedDataSize += 2;
                 //Число индификаторов фрагментов
-                encryptedData[indexEncryptedData++] = (byte)fragmentCounter;
-                encryptedDataSize += 1;
+                compressedData[compressedDataIndex++] = (byte)fragmentCounter;
+                compressedDataSize += 1;
                 //Запись следующего блока данных
                 inputDataIndex += fragmentCounter * phraseLength;
                 if (inputDataIndex < inputData.Length)
                 {
-                    encryptedData[indexEncryptedData++] = inputData[inputDataIndex++];
+                    compressedData[compressedDataIndex++] = inputData[inputDataIndex++];
                     writtenDataLength += 1;
-                    encryptedDataSize += 1;
+                    compressedDataSize += 1;
                 }
                 else
                 {
-                    encryptedData[indexEncryptedData++] = 0x00;
-                    encryptedDataSize += 1;
+                    compressedData[compressedDataIndex++] = 0x00;
+                    compressedDataSize += 1;
                 }
             } 
             return writtenDataLength;
@@ -313,14 +309,14 @@ namespace TalvaBex.DataCompression
                 outputData = new byte[arraySize];
                 do
                 {
-                    var bytesLength = new byte[2];
-                    Array.Copy(data, counter, bytesLength, 0, 2);
-                    var phraseIndex = ProtocolHelper.GetInt16(bytesLength, 0);
+                    var phraseIndexBytes = new byte[2];
+                    Array.Copy(data, counter, phraseIndexBytes, 0, 2);
+                    var phraseIndex = ProtocolHelper.GetInt16(phraseIndexBytes, 0);
                     counter += 2;
 
-                    var bytesNumber = new byte[2];
-                    Array.Copy(data, counter, bytesNumber, 0, 2);
-                    var phraseNumber = ProtocolHelper.GetInt16(bytesNumber, 0);
+                    var phraseNumberBytes = new byte[2];
+                    Array.Copy(data, counter, phraseNumberBytes, 0, 2);
+                    var phraseNumber = ProtocolHelper.GetInt16(phraseNumberBytes, 0);
                     counter += 2;
 
                     var repeatedPackagesNumber = 0;
