@@ -34,10 +34,7 @@ namespace TalvaBex.DataHub
                     continue;
                 }
 
-                if (hub != null)
-                {
-                    hub.Start(startTime);
-                }
+                hub.Start(startTime);
 
                 // Calling Start again without Stop adds a second set of hubs, and the first set
                 // keeps running.

@@ -13,7 +13,7 @@ namespace TalvaBex.DataHub
     /// </summary>
     public class ImageHub : AHub
     {
-        #region Propertis
+        #region Properties
         private const string CONTENT_TYPE = "image/png";
         private HttpListener Listener { get; set; }
         private int Port { get; set; }
@@ -74,11 +74,10 @@ namespace TalvaBex.DataHub
                         }, Listener.GetContext());
                     }
                 }
-                catch (HttpListenerException ex)
+                catch (HttpListenerException)
                 {
                     // Error 995 is the aborted-operation error raised when the listener stops. The
-                    // loop ends whether or not it matches.
-                    bool match = ex.ErrorCode == 995;
+                    // loop ends whatever the error code.
                 }
                 catch (ObjectDisposedException ex)
                 {

@@ -72,7 +72,6 @@ namespace TalvaBex.DataHub
                 {
                     // Stop() makes the blocked GetContext throw; that exception is how the accept
                     // loop ends.
-                    bool socketException = e.ErrorCode == 995;
                     Console.WriteLine($"JSON hub HttpListerner exception {e.Message}, error code {e.ErrorCode}");
                 }
                 catch (ObjectDisposedException e) { Console.WriteLine("JSON hub exception " + e.Message); }

@@ -37,7 +37,7 @@ namespace TalvaBex.DataSource.Commands
             result = null;
             try
             {
-                if (data[0] == 0x04)
+                if (data[0] == IdCommandDataSample)
                 {
                     var session = GlobalVariables.SessionsCollection[0, 0];
 

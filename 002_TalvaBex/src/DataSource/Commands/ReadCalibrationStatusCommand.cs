@@ -12,7 +12,7 @@ namespace TalvaBex.DataSource.Commands
 
         public override byte[] ToByteArray()
         {
-            return new byte[] { 0x1d };
+            return new byte[] { IdCommandReadCalibrationStatus };
         }
 
         protected override bool ParseResponse(byte[] data, out object result)
@@ -21,7 +21,7 @@ namespace TalvaBex.DataSource.Commands
 
             try
             {
-                if (data[0] == 0x1d)
+                if (data[0] == IdCommandReadCalibrationStatus)
                 {
                     result = new Calibration.CalibrationStatus()
                     {

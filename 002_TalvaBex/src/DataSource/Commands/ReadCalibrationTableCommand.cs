@@ -28,7 +28,7 @@ namespace TalvaBex.DataSource.Commands
 
         public override byte[] ToByteArray()
         {
-            return new byte[] { 0x17 };
+            return new byte[] { IdCommandReadCalibrationTableRequest };
         }
 
         CalibrationStatesCollection ParseCalibrationTableBytes()
@@ -166,7 +166,7 @@ namespace TalvaBex.DataSource.Commands
 
             try
             {
-                if (data[0] == 0x17) //reference values data
+                if (data[0] == IdCommandReadCalibrationTableAdcReferencesResponse) //reference values data
                 {
                     // The CRC covers bytes 1 through Length-3. The last two bytes hold the CRC
                     // from the packet.
@@ -192,7 +192,7 @@ namespace TalvaBex.DataSource.Commands
                     }
                 }
                 else
-                if (data[0] == 0x18) //calibration table data
+                if (data[0] == IdCommandReadCalibrationTablePixelsValues) //calibration table data
                 {
                     var crc = Crc16Helper.ComputeCrc16(data, data.Length - 2, 1);
                     var pkgcrc = ProtocolHelper.GetUInt16(data, data.Length - 2);
@@ -212,7 +212,7 @@ namespace TalvaBex.DataSource.Commands
                     }
                 }
                 else
-               if (data[0] == 0x19) //calibration table parse
+               if (data[0] == IdCommandReadCalibrationTableLastDataFrame) //calibration table parse
                 {
                     // Opcode 0x19 marks the end of the transfer. Parsing then uses everything
                     // gathered so far, and a malformed stream gives a null result.

@@ -10,7 +10,7 @@ namespace TalvaBex.DataSource.Commands
 
         public override byte[] ToByteArray()
         {
-            return new byte[] { 0x06 };
+            return new byte[] { IdCommandReadCanId };
         }
 
         protected override bool ParseResponse(byte[] data, out object result)
@@ -19,7 +19,7 @@ namespace TalvaBex.DataSource.Commands
 
             // At least 11 bytes are needed: the opcode followed by five 16-bit IDs at offsets 1,
             // 3, 5, 7 and 9.
-            if (data[0] == 0x06 && data.Length > 10)
+            if (data[0] == IdCommandReadCanId && data.Length > 10)
             {
                 result = new CANID()
                 {
@@ -65,7 +65,7 @@ namespace TalvaBex.DataSource.Commands
             var canId4Bytes = ProtocolHelper.GetBytes(id.CanID4);
             // The packet is opcode 0x07 and then the five IDs as 2-byte pairs, at the same offsets
             // ReadCanIdCommand parses.
-            return new byte[] { 0x07, canIdBytes[0], canIdBytes[1], canId1Bytes[0], canId1Bytes[1], canId2Bytes[0], canId2Bytes[1], canId3Bytes[0], canId3Bytes[1], canId4Bytes[0], canId4Bytes[1] };
+            return new byte[] { IdCommandWriteCanId, canIdBytes[0], canIdBytes[1], canId1Bytes[0], canId1Bytes[1], canId2Bytes[0], canId2Bytes[1], canId3Bytes[0], canId3Bytes[1], canId4Bytes[0], canId4Bytes[1] };
         }
 
         protected override bool ParseResponse(byte[] data, out object result)
@@ -73,7 +73,7 @@ namespace TalvaBex.DataSource.Commands
             result = null;
 
             // The reply is accepted on the echoed opcode alone.
-            if (data[0] == 0x07)
+            if (data[0] == IdCommandWriteCanId)
             {
                 result = true;
                 return true;

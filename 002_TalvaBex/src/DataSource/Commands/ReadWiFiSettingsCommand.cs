@@ -23,7 +23,7 @@ namespace TalvaBex.DataSource.Commands
         #region Methods
         public override byte[] ToByteArray()
         {
-            return new byte[] { 0x11 };
+            return new byte[] { IdCommandReadWiFiSettings };
         }
 
         #region Response
@@ -34,7 +34,7 @@ namespace TalvaBex.DataSource.Commands
 
             // The reply must be at least 62 bytes. The SSID starts at offset 2 and the password at
             // offset 31, and each is read up to a zero byte or 28 bytes.
-            if (data[0] == 0x11 && data.Length > 61)
+            if (data[0] == IdCommandReadWiFiSettings && data.Length > 61)
             {
                 int ssidLength = 0;
                 int passwordLength = 0;

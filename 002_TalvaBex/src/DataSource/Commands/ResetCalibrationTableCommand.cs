@@ -12,7 +12,7 @@ namespace TalvaBex.DataSource.Commands
 
         public override byte[] ToByteArray()
         {
-            return new byte[] { 0x14 };
+            return new byte[] { IdCommandResetCalibrationTable };
         }
 
         protected override bool ParseResponse(byte[] data, out object result)
@@ -22,7 +22,7 @@ namespace TalvaBex.DataSource.Commands
             try
             {
                 // At least 4 bytes are needed because byte 3 is read. Byte 1 is not used.
-                if (data[0] == 0x14 && data.Length > 3)
+                if (data[0] == IdCommandResetCalibrationTable && data.Length > 3)
                 {
                     byte packetCount = data[2];
 

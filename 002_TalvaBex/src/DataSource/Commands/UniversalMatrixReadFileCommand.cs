@@ -98,7 +98,7 @@ namespace TalvaBex.DataSource.Commands
 
             byte[] result = new byte[]
                                 {
-                                0x37,
+                                IdUniversalMatrixReadFileCommand,
                                 AnalogModuleId, 
                                 StreamId,
                                 fileTypeByte
@@ -114,7 +114,7 @@ namespace TalvaBex.DataSource.Commands
             {
                 // Response layout: 0x37, module id, stream id, one byte that is not checked,
                 // control flags, payload, then a CRC16 over everything before it.
-                if (data[0] != 0x37) return false;
+                if (data[0] != IdUniversalMatrixReadFileCommand) return false;
 
                 byte analogModuleId = data[1];
                 byte streamId = data[2];

@@ -37,7 +37,7 @@ namespace TalvaBex.DataSource.Commands
         #region Methods
         public override byte[] ToByteArray()
         {
-            byte[] result = new byte[] { 0x32 };
+            byte[] result = new byte[] { IdUniversalMatrixReadGlobalConfiguration };
             return result;
         }
 
@@ -49,7 +49,7 @@ namespace TalvaBex.DataSource.Commands
             {
                 // Response layout: 0x32, control flags, payload, then a CRC16 over everything
                 // before it. Unlike file reads there is no module or stream id.
-                if (data[0] != 0x32) return false;
+                if (data[0] != IdUniversalMatrixReadGlobalConfiguration) return false;
 
                 byte ctrlFlags = data[1];
                 byte[] fragmentData = new byte[data.Length - 2];

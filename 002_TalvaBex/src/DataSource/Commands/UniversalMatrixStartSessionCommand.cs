@@ -22,7 +22,7 @@ namespace TalvaBex.DataSource.Commands
         #region Methods
         public override byte[] ToByteArray()
         {
-            byte[] result = new byte[] { 0x33 };
+            byte[] result = new byte[] { IdUniversalMatrixStartSessionCommand };
             return result;
         }
 
@@ -31,7 +31,7 @@ namespace TalvaBex.DataSource.Commands
         {
             result = null;
 
-            if (data[0] != 0x33) return false;
+            if (data[0] != IdUniversalMatrixStartSessionCommand) return false;
 
             try
             {

@@ -22,7 +22,7 @@ namespace TalvaBex.DataSource.Commands
         #region Methods
         public override byte[] ToByteArray()
         {
-            byte[] result = new byte[] { 0x35 };
+            byte[] result = new byte[] { IdUniversalMatrixStopSessionCommand };
             return result;
         }
 
@@ -32,7 +32,7 @@ namespace TalvaBex.DataSource.Commands
             result = null;
             try
             {
-                if (data[0] == 0x35)
+                if (data[0] == IdUniversalMatrixStopSessionCommand)
                 {
                     result = (data[1] == 0x00) ? true : false;
                     return true;

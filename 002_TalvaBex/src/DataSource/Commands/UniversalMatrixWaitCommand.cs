@@ -25,7 +25,7 @@ namespace TalvaBex.DataSource.Commands
             {
                 // The packet layout is: 0x40, two battery bytes, optional more data, then a CRC16
                 // over all bytes before the checksum.
-                if (data[0] != 0x40) return false;
+                if (data[0] != IdUniversalMatrixWaitCommand) return false;
 
                 byte[] batteryBytes = new byte[2];
                 Array.Copy(data, 1, batteryBytes, 0, 2);

@@ -262,7 +262,7 @@ namespace TalvaBex.DataSource.Commands
 
 
             result = new byte[commandLength];
-            result[0] = 0x36;
+            result[0] = IdUniversalMatrixWriteFileCommand;
             result[1] = AnalogMoudelId;
             result[2] = StreamId;
             result[3] = fileTypeByte;
@@ -292,7 +292,7 @@ namespace TalvaBex.DataSource.Commands
             {
                 // Any 0x36 reply counts as an acknowledgement. Status bytes after the code are
                 // ignored.
-                if (data[0] == 0x36)
+                if (data[0] == IdUniversalMatrixWriteFileCommand)
                 {
                     result = true;
                     return true;

@@ -136,7 +136,7 @@ namespace TalvaBex.DataSource.Commands
 
 
             result = new byte[commandLength];
-            result[0] = 0x31;
+            result[0] = IdUniversalMatrixWriteGlobalConfiguration;
             result[1] = ctrlFlags;
 
 
@@ -163,7 +163,7 @@ namespace TalvaBex.DataSource.Commands
             try
             {
                 // The board's reply is not checked beyond its command code.
-                if (data[0] == 0x31)
+                if (data[0] == IdUniversalMatrixWriteGlobalConfiguration)
                 {
                     result = true;
                     return true;

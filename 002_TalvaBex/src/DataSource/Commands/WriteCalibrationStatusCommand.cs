@@ -27,7 +27,7 @@ namespace TalvaBex.DataSource.Commands
             // The layout is opcode 0x1c, then one byte for each flag (1 for enabled, 0 for
             // disabled), in the order ReadCalibrationStatusCommand reads them.
             byte[] data = new byte[3];
-            data[0] = 0x1c;
+            data[0] = IdCommandWriteCalibrationStatus;
             data[1] = enableInBoardCalibration ? (byte)0x01 : (byte)0x00;
             data[2] = enableValueMapping ? (byte)0x01 : (byte)0x00;
             return data;
@@ -37,7 +37,7 @@ namespace TalvaBex.DataSource.Commands
         {
             result = null;
 
-            if (data[0] == 0x1c)
+            if (data[0] == IdCommandWriteCalibrationStatus)
             {
                 result = true;
                 return true;

@@ -200,7 +200,7 @@ namespace TalvaBex.DataSource.Commands
                     // references at 2 bytes each give 42 + 1 + 1 + 8 + 2 = 54 bytes.
                     result = new byte[pos + 1 + 1 + bytestowrite + 2]; //42 bytes before table header + 1 byte bytes per pixel + 1 byte reference values count + data block + crc16
 
-                    result[0] = 0x15;
+                    result[0] = IdCommandWriteAdcReferenceValues;
 
                     result[1] = (byte)calibrationTable.MatrixWidth;
                     result[2] = (byte)calibrationTable.MatrixHeight;
@@ -254,7 +254,7 @@ namespace TalvaBex.DataSource.Commands
                     // that is at most 36 bytes.
                     result = new byte[pos + bytestowrite + 2]; //1 packet header + 1 bytesperpixel + data block + crc16
 
-                    result[0] = 0x16;
+                    result[0] = IdCommandWritePixelsCalibrationTable;
 
                     result[1] = (byte)bytesPerValue;
 
@@ -285,7 +285,7 @@ namespace TalvaBex.DataSource.Commands
             result = null;
 
             // Either fragment type is acknowledged by its opcode alone, with no payload checked.
-            if (data[0] == 0x15 || data[0] == 0x16)
+            if (data[0] == IdCommandWriteAdcReferenceValues || data[0] == IdCommandWritePixelsCalibrationTable)
             {
                 result = true;
                 return true;

@@ -43,7 +43,7 @@ namespace TalvaBex.DataSource.Commands
             // The zero-filled buffer terminates both strings. An SSID longer than 29 bytes runs
             // into the password field, and one longer than 58 bytes makes the copy throw.
             byte[] data = new byte[62];
-            data[0] = 0x10;
+            data[0] = IdCommandWriteWiFiSettings;
             ssidBytes.CopyTo(data, 2);
             passwordBytes.CopyTo(data, 31);
             // The CRC covers the first 60 bytes and is written after any string bytes have been
@@ -61,7 +61,7 @@ namespace TalvaBex.DataSource.Commands
             result = null;
 
             // Any reply with code 0x10 counts as success.
-            if (data[0] == 0x10)
+            if (data[0] == IdCommandWriteWiFiSettings)
             {
                 result = true;
                 return true;
