@@ -47,7 +47,7 @@ namespace TalvaBex.DataSource
         {
             startCommand = new StartCommand();
             startCommand.CommandResponse += new CommandResponseEventHandler( Event__CommandResponse__StartCommand );
-            startCommand.CommandTimeout += new CommandTimeoutEventHandler( Event__CommandTimeout__StartCommand ); ;
+            startCommand.CommandTimeout += new CommandTimeoutEventHandler( Event__CommandTimeout__StartCommand );
             Commands.Add( startCommand );
 
             stopCommand = new StopCommand();

@@ -69,8 +69,7 @@ namespace TalvaBex.DataSource
             for (int i = 0; i < Commands.Count; i++)
             {
                 var command = (ACommand)Commands[i];
-                var parsed = command.Parse(data);
-                if (parsed)
+                if (command.Parse(data))
                     return;
             }
         }

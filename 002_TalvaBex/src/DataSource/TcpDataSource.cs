@@ -107,7 +107,7 @@ namespace TalvaBex.DataSource
                     // move during the check.
                     while (isBufferConsistencyChecking)
                     {
-                        Thread.Sleep(15);
+                        Thread.Sleep(READ_SLEEP);
                     }
 
                     // Receive blocks until data arrives. A result of 0 means the peer closed the
@@ -133,7 +133,7 @@ namespace TalvaBex.DataSource
                     return;
                 }
 
-                Thread.Sleep(15);
+                Thread.Sleep(READ_SLEEP);
             }
         }
 

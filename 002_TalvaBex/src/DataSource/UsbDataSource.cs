@@ -129,7 +129,7 @@ namespace TalvaBex.DataSource
 
                     while (isBufferConsistencyChecking)
                     {
-                        Thread.Sleep(15);
+                        Thread.Sleep(READ_SLEEP);
                     }
 
                     if (!IsConnected)
@@ -154,7 +154,7 @@ namespace TalvaBex.DataSource
                     // backlog is read without pausing.
                     if ((bytes + Port.BytesToRead) / 2.0 <= packetRate)
                     {
-                        if (delay.Milliseconds > 0) Thread.Sleep(delay.Milliseconds > 15 ? 15 : delay.Milliseconds);
+                        if (delay.Milliseconds > 0) Thread.Sleep(delay.Milliseconds > READ_SLEEP ? READ_SLEEP : delay.Milliseconds);
                     }
                 }
                 catch (InvalidOperationException e)

@@ -98,7 +98,7 @@ namespace TalvaBex.DataSource.DataSourceInterface
                     // while it is being checked.
                     while (isBufferConsistencyChecking)
                     {
-                        Thread.Sleep(15);
+                        Thread.Sleep(READ_SLEEP);
                     }
 
                     if (!IsConnected)
@@ -106,8 +106,8 @@ namespace TalvaBex.DataSource.DataSourceInterface
                         continue;
                     }
 
-                    int br = ReadData();
-                    if (br > 0)
+                    int bytes = ReadData();
+                    if (bytes > 0)
                     {
                         ParseBuffer();
 
