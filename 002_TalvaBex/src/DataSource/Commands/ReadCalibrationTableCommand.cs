@@ -86,7 +86,7 @@ namespace TalvaBex.DataSource.Commands
                 //read and parse reference values
                 int referenceValuesCount = msAdcReferences.ReadByte();
 
-                List<uint> refvals = new List<uint>();
+                List<uint> referenceValues = new List<uint>();
                 for (int i = 0; i < referenceValuesCount; i++)
                 {
                     var buff = new byte[bytesPerValue];
@@ -103,7 +103,7 @@ namespace TalvaBex.DataSource.Commands
                         val = ProtocolHelper.GetUInt32(buff, 0);
                     }
 
-                    refvals.Add(val);
+                    referenceValues.Add(val);
                 }
 
                 //read bytes per pixel value
@@ -120,7 +120,7 @@ namespace TalvaBex.DataSource.Commands
                 {
                     CalibrationState state = new CalibrationState(width, height)
                     {
-                        AdcReferenceValue = refvals[referenceIndex],
+                        AdcReferenceValue = referenceValues[referenceIndex],
                         StateName = $"State {referenceIndex}"
                     };
 
@@ -171,9 +171,9 @@ namespace TalvaBex.DataSource.Commands
                     // The CRC covers bytes 1 through Length-3. The last two bytes hold the CRC
                     // from the packet.
                     var crc = Crc16Helper.ComputeCrc16(data, data.Length - 2, 1);
-                    var pkgcrc = ProtocolHelper.GetUInt16(data, data.Length - 2);
+                    var packageCrc = ProtocolHelper.GetUInt16(data, data.Length - 2);
 
-                    if (crc == pkgcrc)
+                    if (crc == packageCrc)
                     {
                         if (msAdcReferences == null) msAdcReferences = new MemoryStream();
 
@@ -195,9 +195,9 @@ namespace TalvaBex.DataSource.Commands
                 if (data[0] == IdCommandReadCalibrationTablePixelsValues) //calibration table data
                 {
                     var crc = Crc16Helper.ComputeCrc16(data, data.Length - 2, 1);
-                    var pkgcrc = ProtocolHelper.GetUInt16(data, data.Length - 2);
+                    var packageCrc = ProtocolHelper.GetUInt16(data, data.Length - 2);
 
-                    if (crc == pkgcrc)
+                    if (crc == packageCrc)
                     {
                         if (msCalibrationTable == null) msCalibrationTable = new MemoryStream();
 

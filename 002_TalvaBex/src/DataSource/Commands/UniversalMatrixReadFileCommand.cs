@@ -186,31 +186,31 @@ namespace TalvaBex.DataSource.Commands
                         // must be read into the same object first. If FileData is not such a
                         // collection, the cast gives null and the catch clears the result.
                         case DataContentType.CalibrationTableValues:
-                            CalibrationStatesCollection result_values = fileDataStruct.FileData as CalibrationStatesCollection;
+                            CalibrationStatesCollection valuesCollection = fileDataStruct.FileData as CalibrationStatesCollection;
                             try
                             {
                                 this.memoryStream.Position = 0;
-                                var widthByte = result_values.MatrixWidth;
-                                var heightByte = result_values.MatrixHeight;
-                                var bytesForValuesByte = result_values.BytesPerValue;
-                                var count = result_values.AdcReferenceValues.Count;
+                                var matrixWidth = valuesCollection.MatrixWidth;
+                                var matrixHeight = valuesCollection.MatrixHeight;
+                                var bytesPerValue = valuesCollection.BytesPerValue;
+                                var count = valuesCollection.AdcReferenceValues.Count;
                                 // Cells are ordered by state, then by column (width), then by row
                                 // (height), and are stored into state[row, column]. For example, a
                                 // 2x3 matrix with 2-byte values uses 12 bytes per state.
-                                for (int rowIndex = 0; rowIndex < count; rowIndex++)
+                                for (int stateIndex = 0; stateIndex < count; stateIndex++)
                                 {
-                                    var state = result_values[rowIndex];
-                                    for (int i = 0; i < widthByte; i++)
+                                    var state = valuesCollection[stateIndex];
+                                    for (int i = 0; i < matrixWidth; i++)
                                     {
-                                        for (int j = 0; j < heightByte; j++)
+                                        for (int j = 0; j < matrixHeight; j++)
                                         {
-                                            byte[] cellBytes = new byte[bytesForValuesByte];
-                                            this.memoryStream.Read(cellBytes, 0, bytesForValuesByte);
+                                            byte[] cellBytes = new byte[bytesPerValue];
+                                            this.memoryStream.Read(cellBytes, 0, bytesPerValue);
                                             uint cellValue;
                                             // Any width other than 2 is decoded as a 32-bit value.
                                             // The 4-byte GetUInt32 read then assumes cellBytes
                                             // holds 4 bytes.
-                                            if (bytesForValuesByte == 2)
+                                            if (bytesPerValue == 2)
                                                 cellValue = ProtocolHelper.GetUInt16(cellBytes, 0);
                                             else
                                                 cellValue = ProtocolHelper.GetUInt32(cellBytes, 0);
@@ -220,9 +220,9 @@ namespace TalvaBex.DataSource.Commands
                                 }
                                 // After all cells comes one label per state, each as a length byte
                                 // followed by that many UTF-8 bytes, in the same state order.
-                                for (int rowIndex = 0; rowIndex < count; rowIndex++)
+                                for (int stateIndex = 0; stateIndex < count; stateIndex++)
                                 {
-                                    var state = result_values[rowIndex];
+                                    var state = valuesCollection[stateIndex];
                                     // ReadByte returns -1 at end of stream. The negative array
                                     // size then throws, and the catch discards the whole table.
                                     var labelLength = this.memoryStream.ReadByte();
@@ -233,16 +233,16 @@ namespace TalvaBex.DataSource.Commands
                             }
                             catch
                             {
-                                result_values = null;
+                                valuesCollection = null;
                             }
-                            fileDataStruct.FileData = result_values;
+                            fileDataStruct.FileData = valuesCollection;
                             fileDataStruct.FileBinaryData = this.memoryStream.ToArray();
                             break;
                         // The reference table has a four-byte header: width, height, bytes per
                         // value, reference count. The references follow it. Its count byte limits
                         // the table to 255 references.
                         case DataContentType.CalibrationTableReferences:
-                            CalibrationStatesCollection result_refs = fileDataStruct.FileData as CalibrationStatesCollection;
+                            CalibrationStatesCollection referencesCollection = fileDataStruct.FileData as CalibrationStatesCollection;
                             try
                             {
                                 // The dimensions read here are stored into the existing
@@ -252,9 +252,9 @@ namespace TalvaBex.DataSource.Commands
                                 var height = memoryStream.ReadByte();
                                 var bytesForValues = memoryStream.ReadByte();
                                 var count = memoryStream.ReadByte();
-                                result_refs.MatrixWidth = width;
-                                result_refs.MatrixHeight = height;
-                                result_refs.BytesPerValue = bytesForValues;
+                                referencesCollection.MatrixWidth = width;
+                                referencesCollection.MatrixHeight = height;
+                                referencesCollection.BytesPerValue = bytesForValues;
                                 var valuesList = new List<uint>();
                                 for (int i = 0; i < count; i++)
                                 {
@@ -267,8 +267,8 @@ namespace TalvaBex.DataSource.Commands
                                         cellValue = ProtocolHelper.GetUInt32(cellBytes, 0);
                                     valuesList.Add(cellValue);
                                 }
-                                result_refs.AdcReferenceValues = valuesList;
-                                fileDataStruct.FileData = result_refs;
+                                referencesCollection.AdcReferenceValues = valuesList;
+                                fileDataStruct.FileData = referencesCollection;
                                 fileDataStruct.FileBinaryData = memoryStream.ToArray();
                             }
                             catch

@@ -37,8 +37,7 @@ namespace TalvaBex.DataSource.Commands
         #region Methods
         public override byte[] ToByteArray()
         {
-            byte[] result = new byte[] { IdUniversalMatrixReadGlobalConfiguration };
-            return result;
+            return new byte[] { IdUniversalMatrixReadGlobalConfiguration };
         }
 
         #region Response

@@ -22,8 +22,7 @@ namespace TalvaBex.DataSource.Commands
         #region Methods
         public override byte[] ToByteArray()
         {
-            byte[] result = new byte[] { IdUniversalMatrixStartSessionCommand };
-            return result;
+            return new byte[] { IdUniversalMatrixStartSessionCommand };
         }
 
         #region Response
@@ -48,7 +47,7 @@ namespace TalvaBex.DataSource.Commands
                     byte matrixHeight = data[9];
                     // Codes 0, 1 and 2 all count as a successful start. The raw code is still
                     // passed on so callers can tell them apart.
-                    bool startResult = (data[10] == 0x00 || data[10] == 0x01 || data[10] == 0x02) ? true : false;
+                    bool startResult = (data[10] == 0x00 || data[10] == 0x01 || data[10] == 0x02);
                     byte resultCode = data[10];
                     ushort incomingCrc16 = ProtocolHelper.GetUInt16(data, 11);
                     // The CRC covers the first 11 bytes, everything except the trailing checksum.
@@ -56,7 +55,7 @@ namespace TalvaBex.DataSource.Commands
 
                     if (incomingCrc16 != calculatedCrc16) return false;
 
-                    SessionInfo collectSession = new SessionInfo()
+                    result = new SessionInfo()
                     {
                         AnalogModuleId = analogModuleId,
                         StreamId = streamId,
@@ -68,7 +67,6 @@ namespace TalvaBex.DataSource.Commands
                         StartResult = startResult,
                         StartResultCode = resultCode
                     };
-                    result = collectSession;
                     return true;
                 }
 

@@ -22,8 +22,7 @@ namespace TalvaBex.DataSource.Commands
         #region Methods
         public override byte[] ToByteArray()
         {
-            byte[] result = new byte[] { IdUniversalMatrixStopSessionCommand };
-            return result;
+            return new byte[] { IdUniversalMatrixStopSessionCommand };
         }
 
         #region Response
@@ -34,7 +33,7 @@ namespace TalvaBex.DataSource.Commands
             {
                 if (data[0] == IdUniversalMatrixStopSessionCommand)
                 {
-                    result = (data[1] == 0x00) ? true : false;
+                    result = (data[1] == 0x00);
                     return true;
                 }
             }

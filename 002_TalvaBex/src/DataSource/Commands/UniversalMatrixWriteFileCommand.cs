@@ -66,7 +66,7 @@ namespace TalvaBex.DataSource.Commands
                             // followed by the references.
                             var states = (CalibrationStatesCollection)fileDataStruct.FileData;
                             var bytesForValues = states.DetectBytesPersValuesLength();
-                            var adcDivisors = states.AdcReferenceValues;
+                            var referenceValues = states.AdcReferenceValues;
 
                             MemoryStream memoryStream = new MemoryStream();
                             memoryStream.WriteByte((byte)states.MatrixWidth);
@@ -74,16 +74,16 @@ namespace TalvaBex.DataSource.Commands
                             memoryStream.WriteByte((byte)bytesForValues);
                             memoryStream.WriteByte((byte)states.AdcReferenceValues.Count);
 
-                            for (int divisorIndex = 0; divisorIndex < adcDivisors.Count; divisorIndex++)
+                            for (int referenceIndex = 0; referenceIndex < referenceValues.Count; referenceIndex++)
                             {
                                 byte[] cellValueBytes;
                                 if (bytesForValues == 2)
                                 {
-                                    cellValueBytes = ProtocolHelper.GetBytes((ushort)adcDivisors[divisorIndex]);
+                                    cellValueBytes = ProtocolHelper.GetBytes((ushort)referenceValues[referenceIndex]);
                                 }
                                 else
                                 {
-                                    cellValueBytes = ProtocolHelper.GetBytes(adcDivisors[divisorIndex]);
+                                    cellValueBytes = ProtocolHelper.GetBytes(referenceValues[referenceIndex]);
                                 }
                                 memoryStream.Write(cellValueBytes, 0, bytesForValues);
                             }
@@ -146,7 +146,7 @@ namespace TalvaBex.DataSource.Commands
             }
         }
 
-        private byte AnalogMoudelId
+        private byte AnalogModuleId
         {
             get { return (byte)fileDataStruct.AnalogModuleId; }
         }
@@ -166,8 +166,7 @@ namespace TalvaBex.DataSource.Commands
             get
             {
                 if (fileDataStruct.FileBinaryData == null) return 0;
-                int bytesLeft = fileDataStruct.FileBinaryData.Length - this.commandDataIndex;
-                return bytesLeft;
+                return fileDataStruct.FileBinaryData.Length - this.commandDataIndex;
             }
         }
 
@@ -263,7 +262,7 @@ namespace TalvaBex.DataSource.Commands
 
             result = new byte[commandLength];
             result[0] = IdUniversalMatrixWriteFileCommand;
-            result[1] = AnalogMoudelId;
+            result[1] = AnalogModuleId;
             result[2] = StreamId;
             result[3] = fileTypeByte;
             result[4] = ctrlFlags;
@@ -271,8 +270,8 @@ namespace TalvaBex.DataSource.Commands
             Array.Copy(this.fileDataStruct.FileBinaryData, this.commandDataIndex, result, commandHeaderLength, thisStepBytes);
 
             // The CRC covers the header and payload, and is placed in the last two bytes.
-            ushort calckCrc16 = Crc16Helper.ComputeCrc16(result, result.Length - 2, 1);
-            byte[] crc16bytes = ProtocolHelper.GetBytes(calckCrc16);
+            ushort calculatedCrc16 = Crc16Helper.ComputeCrc16(result, result.Length - 2, 1);
+            byte[] crc16bytes = ProtocolHelper.GetBytes(calculatedCrc16);
 
             int crc16Position = commandHeaderLength + thisStepBytes;
             result[crc16Position] = crc16bytes[0];

@@ -61,8 +61,7 @@ namespace TalvaBex.DataSource.Commands
             get
             {
                 if (fileDataStruct.FileBinaryData == null) return 0;
-                int bytesLeft = fileDataStruct.FileBinaryData.Length - this.commandDataIndex;
-                return bytesLeft;
+                return fileDataStruct.FileBinaryData.Length - this.commandDataIndex;
             }
         }
 

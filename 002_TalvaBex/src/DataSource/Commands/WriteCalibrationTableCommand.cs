@@ -109,19 +109,19 @@ namespace TalvaBex.DataSource.Commands
         /// <summary>
         /// Проверывает годятся ли для текущей таблицы калибровки текущие данные с матрицы по размерности выдаваемых данных
         /// </summary>
-        /// <param name="dataresolution"></param>
+        /// <param name="dataResolution"></param>
         /// <returns></returns>
-        public bool IsDataResolutionCompatible(int dataresolution)
+        public bool IsDataResolutionCompatible(int dataResolution)
         {
             bool result = true;
 
             if (calibrationTable != null)
             {
-                int bytesperval = calibrationTable.DetectBytesPersValuesLength();
+                int tableBytesPerValue = calibrationTable.DetectBytesPersValuesLength();
 
                 // The bytes a value needs are rounded up: 20-bit data needs 3 bytes, which will not
                 // fit a 2-byte table, while data of 12 bits needs 2, so any table accepts it.
-                if ((dataresolution + 7) / 8 > bytesperval)
+                if ((dataResolution + 7) / 8 > tableBytesPerValue)
                 {
                     result = false;
                 }
@@ -151,7 +151,7 @@ namespace TalvaBex.DataSource.Commands
         {
             get
             {
-                int bytesleft = 0;
+                int bytesLeft = 0;
 
                 // This returns zero until a table has been set, and also in the None part.
                 if (calibrationTable == null) return 0;
@@ -159,14 +159,14 @@ namespace TalvaBex.DataSource.Commands
                 switch (currentTablePart)
                 {
                     case CalibrationTablePart.ReferenceValues:
-                        bytesleft = referenceTableBytes.Length - commandReadIndex;
+                        bytesLeft = referenceTableBytes.Length - commandReadIndex;
                         break;
                     case CalibrationTablePart.PixelsValues:
-                        bytesleft = pixelsValuesBytes.Length - commandReadIndex;
+                        bytesLeft = pixelsValuesBytes.Length - commandReadIndex;
                         break;
                 }
 
-                return bytesleft;
+                return bytesLeft;
             }
         }
 
@@ -174,16 +174,16 @@ namespace TalvaBex.DataSource.Commands
         {
             byte[] result = null;
 
-            int bytestowrite;
-            int bytesleft = bytestowrite = BytesLeft;
+            int bytesToWrite;
+            int bytesLeft = bytesToWrite = BytesLeft;
 
             // Only the pixel part is cut to MaximumFragmentSize. The reference part is always sent
             // whole in a single packet.
             if (currentTablePart == CalibrationTablePart.PixelsValues)
             {
-                if (bytesleft > maximumFragmentSize)
+                if (bytesLeft > maximumFragmentSize)
                 {
-                    bytestowrite = maximumFragmentSize;
+                    bytesToWrite = maximumFragmentSize;
                 }
             }
 
@@ -198,7 +198,7 @@ namespace TalvaBex.DataSource.Commands
 
                     // Reference values go in one packet with no fragmenting. For example, 4
                     // references at 2 bytes each give 42 + 1 + 1 + 8 + 2 = 54 bytes.
-                    result = new byte[pos + 1 + 1 + bytestowrite + 2]; //42 bytes before table header + 1 byte bytes per pixel + 1 byte reference values count + data block + crc16
+                    result = new byte[pos + 1 + 1 + bytesToWrite + 2]; //42 bytes before table header + 1 byte bytes per pixel + 1 byte reference values count + data block + crc16
 
                     result[0] = IdCommandWriteAdcReferenceValues;
 
@@ -219,7 +219,7 @@ namespace TalvaBex.DataSource.Commands
                     result[pos++] = (byte)bytesPerValue;
                     result[pos++] = (byte)calibrationTable.Count;
 
-                    Array.Copy(referenceTableBytes, commandReadIndex, result, pos, bytestowrite);
+                    Array.Copy(referenceTableBytes, commandReadIndex, result, pos, bytesToWrite);
 
                     // The CRC covers everything after the opcode byte and before the two CRC
                     // bytes, which matches how ReadCalibrationTableCommand checks incoming
@@ -228,12 +228,12 @@ namespace TalvaBex.DataSource.Commands
                     var crcBytes = ProtocolHelper.GetBytes(crc);
 
 
-                    int crcPos = pos + bytestowrite;
+                    int crcPos = pos + bytesToWrite;
 
                     result[crcPos] = crcBytes[0];
                     result[crcPos + 1] = crcBytes[1];
 
-                    commandReadIndex += bytestowrite;
+                    commandReadIndex += bytesToWrite;
 
                     // Once the reference block is fully sent, later calls stream pixel fragments,
                     // starting again from offset zero in the pixel buffer.
@@ -252,24 +252,24 @@ namespace TalvaBex.DataSource.Commands
                     // Each pixel fragment is opcode 0x16, the bytes-per-value byte, up to
                     // maximumFragmentSize data bytes, then the CRC. With the default size of 32
                     // that is at most 36 bytes.
-                    result = new byte[pos + bytestowrite + 2]; //1 packet header + 1 bytesperpixel + data block + crc16
+                    result = new byte[pos + bytesToWrite + 2]; //1 packet header + 1 bytesperpixel + data block + crc16
 
                     result[0] = IdCommandWritePixelsCalibrationTable;
 
                     result[1] = (byte)bytesPerValue;
 
-                    Array.Copy(pixelsValuesBytes, commandReadIndex, result, pos, bytestowrite);
+                    Array.Copy(pixelsValuesBytes, commandReadIndex, result, pos, bytesToWrite);
 
                     ushort crc1 = Crc16Helper.ComputeCrc16(result, result.Length - 2, 1);
                     var crcBytes1 = ProtocolHelper.GetBytes(crc1);
 
-                    int crcPos1 = pos + bytestowrite;
+                    int crcPos1 = pos + bytesToWrite;
                     result[crcPos1] = crcBytes1[0];
                     result[crcPos1 + 1] = crcBytes1[1];
 
                     // The caller keeps calling ToByteArray until BytesLeft reaches zero. No state
                     // follows the pixel part.
-                    commandReadIndex += bytestowrite;
+                    commandReadIndex += bytesToWrite;
 
                     break;
             }
