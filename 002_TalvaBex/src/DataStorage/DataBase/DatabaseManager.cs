@@ -20,8 +20,7 @@ namespace TalvaBex.DataStorage.DataBase
 
         public override void Process(DataSamplePackage samplePackage)
         {
-            var databaseWriter = this.GetDatabaseWriter();
-            databaseWriter.Insert(samplePackage);
+            this.GetDatabaseWriter().Insert(samplePackage);
         }
 
         private DatabaseWriter GetDatabaseWriter()

@@ -48,7 +48,7 @@ namespace TalvaBex.DataStorage.DataBase
 
         private void Event__ProgressStarted__Database(IProgress progress)
         {
-            this.OnProgressStarted((IProgress)progress);
+            this.OnProgressStarted(progress);
         }
 
         private void Event__DatabaseWriterFinished__Database(DatabaseWriter writer)

@@ -42,8 +42,7 @@ namespace TalvaBex.DataStorage.DataBase
         {
             get
             {
-                var s = Path.Combine(this.FolderName, DatabaseHelper.DefaultDatabaseName);
-                return s;
+                return Path.Combine(this.FolderName, DatabaseHelper.DefaultDatabaseName);
             }
         }
 
@@ -75,7 +74,7 @@ namespace TalvaBex.DataStorage.DataBase
                         }
                         else
                         {
-                            System.Threading.Thread.Sleep(50);
+                            System.Threading.Thread.Sleep(WorkerSleepDelay);
                         }
                     }
                     if (this.DataProcessingState == DataProcessingState.Finishing)

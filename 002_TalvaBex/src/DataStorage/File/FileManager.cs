@@ -24,8 +24,7 @@ public class FileManager : AStorageManager
         // Samples with no session are dropped before any writer is created.
         if (session is null)
             return;
-        var fileWriter = GetFileWriter(analogModuleId, streamId);
-        fileWriter.Insert(samplePackage);
+        GetFileWriter(analogModuleId, streamId).Insert(samplePackage);
     }
 
     #endregion
@@ -66,8 +65,7 @@ public class FileManager : AStorageManager
                 FileWriters.TryAdd(fileKey, fileWriter);
             }
         }
-        var result = FileWriters[fileKey];
-        return result;
+        return FileWriters[fileKey];
     }
 
     public override void Close()

@@ -69,19 +69,18 @@ namespace TalvaBex.DataStorage.File
         /// </summary>
         private string GetNewFileName()
         {
-            string path, name;
-            var w = GlobalVariables.SessionsCollection[this.AnalogModuleId, this.StreamId].MatrixWidth;
-            var h = GlobalVariables.SessionsCollection[this.AnalogModuleId, this.StreamId].MatrixHeight;
+            string name;
+            var width = GlobalVariables.SessionsCollection[this.AnalogModuleId, this.StreamId].MatrixWidth;
+            var height = GlobalVariables.SessionsCollection[this.AnalogModuleId, this.StreamId].MatrixHeight;
             if (this.AnalogModuleId == 0 && this.StreamId == 0)
             {
-                name = $"data_{this.fileCounter:0000}-({w}x{h}).csv";
+                name = $"data_{this.fileCounter:0000}-({width}x{height}).csv";
             }
             else
             {
-                name = $"{this.AnalogModuleId:00}.{this.StreamId:00}-data_{this.fileCounter:0000}-({w}x{h}).csv";
+                name = $"{this.AnalogModuleId:00}.{this.StreamId:00}-data_{this.fileCounter:0000}-({width}x{height}).csv";
             }
-            path = Path.Combine(this.FolderName, name);
-            return path;
+            return Path.Combine(this.FolderName, name);
         }
 
 
@@ -166,7 +165,7 @@ namespace TalvaBex.DataStorage.File
                     }
                     else
                     {
-                        System.Threading.Thread.Sleep(50);
+                        System.Threading.Thread.Sleep(WorkerSleepDelay);
                     }
                 }
                 // Drains what remained queued when stop was requested; there is only a single
