@@ -88,8 +88,7 @@ namespace TalvaBex.DeviceSession
         {
             get {
                 // Find returns the first match, so only one session per id pair is expected.
-                SessionInfo session = Find(s => s.AnalogModuleId == analogModuleId && s.StreamId == streamId);
-                return session;
+                return Find(s => s.AnalogModuleId == analogModuleId && s.StreamId == streamId);
             }
             set
             {
@@ -136,9 +135,7 @@ namespace TalvaBex.DeviceSession
             // Routing through the keyed indexer means a session with an existing id pair replaces
             // the old one instead of adding a duplicate. Calls made through a List<SessionInfo>
             // reference bypass this and use List.Add.
-            int analogModuleId = sessionInfo.AnalogModuleId;
-            int streamId = sessionInfo.StreamId;
-            this[analogModuleId, streamId] = sessionInfo;
+            this[sessionInfo.AnalogModuleId, sessionInfo.StreamId] = sessionInfo;
         }
 
         /// <summary>

@@ -27,8 +27,7 @@ namespace TalvaBex.Helpers
             // Sorting before grouping puts months and days in order of their earliest session, and
             // each day's list in start-time order.
             var sortedSessionsInFileTime = storage.FindAll(x => x != null).OrderBy(x => x.SessionModel.StartTime).ToList();
-            var group = GroupSessions(sortedSessionsInFileTime);
-            return group;
+            return GroupSessions(sortedSessionsInFileTime);
         }
 
         public List<SessionsFileModel> GetStorageSessions()

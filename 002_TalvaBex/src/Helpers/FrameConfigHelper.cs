@@ -73,8 +73,7 @@ namespace TalvaBex.Helpers
         {
             get
             {
-                FrameConfiguration result;
-                result = new FrameConfiguration
+                var result = new FrameConfiguration
                 {
                     Name = DefaultConfigName,
                     DriveLines = DefaultMatrixColumns,

@@ -92,8 +92,7 @@ namespace TalvaBex.Helpers
 
             bitmap.SaveAsPng(memStream, encoder);
 
-            var values = memStream.ToArray();
-            return values;
+            return memStream.ToArray();
         }
 
         public byte[] GetJson(DataSamplePackage currentPackage)
@@ -103,7 +102,6 @@ namespace TalvaBex.Helpers
                 return new byte[0];
             }
 
-            byte[] values;
             var data = currentPackage.ToDataSample().FrameData;
             string json;
 
@@ -139,8 +137,7 @@ namespace TalvaBex.Helpers
                 json = JsonConvert.SerializeObject(data);
             }
 
-            values = Encoding.UTF8.GetBytes(json);
-            return values;
+            return Encoding.UTF8.GetBytes(json);
         }
     }
 }

@@ -16,8 +16,7 @@ namespace TalvaBex.Helpers
         public static float InterpolateLinear(float a, float b, float x)
         {
             // Linear Interpolation
-            var result = (a * (1 - x)) + (b * x);
-            return result;
+            return (a * (1 - x)) + (b * x);
         }
 
         public static float InterpolateCosine(float a, float b, float x)
@@ -38,8 +37,7 @@ namespace TalvaBex.Helpers
             float a1 = v0 - v1 - a0;
             float a2 = v2 - v0;
             float a3 = v1;
-            float result = a3 + x * (a2 + x * (a1 + x * a0));
-            return result;
+            return a3 + x * (a2 + x * (a1 + x * a0));
         }
 
         /// <summary>
@@ -49,8 +47,8 @@ namespace TalvaBex.Helpers
         public static float InterpolateCubicPolynomial(float v0, float v1, float v2, float v3, float x)
         {
             return (float)(
-                    (v1) + 0.5 * x * (
-                        (v2) - (v0) + x * (2.0 * (v0) - 5.0 * (v1) + 4.0 * (v2) - (v3) + x * (3.0 * ((v1) - (v2)) + (v3) - (v0)))
+                    v1 + 0.5 * x * (
+                        v2 - v0 + x * (2.0 * v0 - 5.0 * v1 + 4.0 * v2 - v3 + x * (3.0 * (v1 - v2) + v3 - v0))
                     )
                 );
 
