@@ -386,7 +386,7 @@ public class UniversalMatrixClient : MatrixClient, IDisposable
                 {
                     // Invariant culture keeps decimal parsing independent of the machine locale,
                     // for example "1000.5" stays 1000.5.
-                    sessionInfo.SettingsFrequency = Convert.ToSingle(BoardConfiguration[analogModuleId, streamId][BoardConfigurationsHelper.СonfigKeyStreamMaxFrequency].ParameterValue, CultureInfo.InvariantCulture);
+                    sessionInfo.SettingsFrequency = Convert.ToSingle(BoardConfiguration[analogModuleId, streamId][BoardConfigurationsHelper.ConfigKeyStreamMaxFrequency].ParameterValue, CultureInfo.InvariantCulture);
                 }
                 catch { }
 

@@ -73,7 +73,7 @@ namespace TalvaBex.Helpers
         private const string configKeyCalibrationEnable = @"Calibration";
         private const string configKeyCalibrationUnitsCoversionEnable = @"Units transform";
         private const string configKeyCalibrationMeasureUnitName = @"Units name";
-        private const string сonfigKeyCalibrationUnitsMultiplier = @"Units multiplier";
+        private const string configKeyCalibrationUnitsMultiplier = @"Units multiplier";
 
         private const string configKeyCalibrationUnitsOffset = @"Units shift";
 
@@ -142,8 +142,8 @@ namespace TalvaBex.Helpers
         public static string ConfigKeyStreamEnableFrameProcessing => configKeyStreamEnableFrameProcessing;
         public static string ConfigKeyStreamEnableInBoardFrameProcessing => configKeyStreamEnableInBoardFrameProcessing;
         public static string ConfigKeyStreamReferenceVoltage => configKeyStreamReferenceVoltage;
-        public static string СonfigKeyStreamScansToCapture => configKeyStreamScansToCapture;
-        public static string СonfigKeyStreamMaxFrequency => configKeyStreamMaxFrequency;
+        public static string ConfigKeyStreamScansToCapture => configKeyStreamScansToCapture;
+        public static string ConfigKeyStreamMaxFrequency => configKeyStreamMaxFrequency;
 
         /// <summary>
         /// Параметры, которые относятся к калибровке и конвертации единиц измерения
@@ -151,7 +151,7 @@ namespace TalvaBex.Helpers
         public static string ConfigKeyCalibrationEnable => configKeyCalibrationEnable;
         public static string ConfigKeyCalibrationUnitsCoversionEnable => configKeyCalibrationUnitsCoversionEnable;
         public static string ConfigKeyCalibrationMeasureUnitName => configKeyCalibrationMeasureUnitName;
-        public static string ConfigKeyCalibrationUnitsMultiplier => сonfigKeyCalibrationUnitsMultiplier;
+        public static string ConfigKeyCalibrationUnitsMultiplier => configKeyCalibrationUnitsMultiplier;
         public static string ConfigKeyCalibrationUnitsOffset => configKeyCalibrationUnitsOffset;
 
         #endregion
@@ -181,27 +181,27 @@ namespace TalvaBex.Helpers
                 string[] configurationLines = configurationFile.Split(new char[] { '\r', '\n' });
 
                 /// параметр для хранения текущей группы
-                BoardConfigurationItem? curentConfigurationItem = null;
+                BoardConfigurationItem? currentConfigurationItem = null;
                 /// параметр для хранения текущего описания потока, сделано для упрощения чтения конфигурационной строки
-                StreamConfiguration? curentStreamConfiguration = null;
+                StreamConfiguration? currentStreamConfiguration = null;
                // Splitting on '\r' and '\n' separately turns each CRLF into an empty entry. Those
                // entries, and any other line without exactly one key and one value, are dropped by
                // the length check below.
-               foreach (string strIndex in configurationLines)
+               foreach (string configurationLine in configurationLines)
                 {
-                    if (strIndex == null)
+                    if (configurationLine == null)
                         continue;
 
                     // Only a '#' in the first column marks a comment; a line with leading spaces
                     // is read as an ordinary line.
-                    if (strIndex.StartsWith("#"))
+                    if (configurationLine.StartsWith("#"))
                         continue;
 
                     // With empty entries removed, "value=" yields one part and is skipped, so an
                     // empty value never overwrites anything. A value that contains '=' yields
                     // three or more parts and the whole line is ignored. Nothing is trimmed, so a
                     // key written as "name " matches no case.
-                    string[] configurationParameters = strIndex.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] configurationParameters = configurationLine.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
                     if (configurationParameters.Length != 2)
                         continue;
 
@@ -216,43 +216,43 @@ namespace TalvaBex.Helpers
                             if (configurationParameters[1] == configKeyStreamId)
                             {
                                 //Это поток - создадим объект потока, добавим его к основной конфигурации
-                                curentStreamConfiguration = new StreamConfiguration();
+                                currentStreamConfiguration = new StreamConfiguration();
                                 // The stream is added before its ids are known, and its
                                 // AnalogModuleId and StreamId stay unchanged until the following
                                 // "value" line is read. The stream item is not added to
                                 // BoardConfiguration, so stream entries never appear among the
                                 // board-wide items.
-                                result.StreamConfigurations.Add(curentStreamConfiguration);
+                                result.StreamConfigurations.Add(currentStreamConfiguration);
                                 //Создадим элемент потока и установим его как текущий
-                                curentConfigurationItem = new StreamConfigurationItem(configurationParameters[1]);
+                                currentConfigurationItem = new StreamConfigurationItem(configurationParameters[1]);
                             }
                             else
                             {
                                 //Это просто конфигурация - создадим элемент конфигурации платы
-                                curentConfigurationItem = new BoardConfigurationItem(configurationParameters[1]);
+                                currentConfigurationItem = new BoardConfigurationItem(configurationParameters[1]);
                                 //И добавим его в конфигрурацию платы
-                                result.BoardConfiguration.Add(curentConfigurationItem);
+                                result.BoardConfiguration.Add(currentConfigurationItem);
                             }
                             break;
 
                         case "type":
-                            curentConfigurationItem!.ParameterType = configurationParameters[1];
+                            currentConfigurationItem!.ParameterType = configurationParameters[1];
                             break;
 
                         case "group":
                             //Установка имени группы для текущего итема конфигурации, для того что бы UI мог нормально сгруппировать все
-                            curentConfigurationItem!.ParameterGroupName = configurationParameters[1];
+                            currentConfigurationItem!.ParameterGroupName = configurationParameters[1];
                             break;
 
                         case "units":
-                            curentConfigurationItem!.MeasureUnitName = configurationParameters[1];
+                            currentConfigurationItem!.MeasureUnitName = configurationParameters[1];
                             break;
 
                         case "value":
                             try
                             {
                                 //Управляющий байт потока это особый случай confgigurationItem
-                                if ((curentConfigurationItem is StreamConfigurationItem) && (curentConfigurationItem.ParameterName == configKeyStreamId))
+                                if ((currentConfigurationItem is StreamConfigurationItem) && (currentConfigurationItem.ParameterName == configKeyStreamId))
                                 {
                                     // The stream value format is "module.stream": "3.12" sets
                                     // AnalogModuleId 3 and StreamId 12. Text with any other number
@@ -263,8 +263,8 @@ namespace TalvaBex.Helpers
                                         // A non-numeric or out-of-range part throws, and the empty
                                         // catch swallows it. AnalogModuleId can already be set
                                         // when StreamId fails, so "3.x" sets module 3 only.
-                                        curentStreamConfiguration!.AnalogModuleId = Convert.ToInt32(streamValues[0]);
-                                        curentStreamConfiguration.StreamId = Convert.ToInt32(streamValues[1]);
+                                        currentStreamConfiguration!.AnalogModuleId = Convert.ToInt32(streamValues[0]);
+                                        currentStreamConfiguration.StreamId = Convert.ToInt32(streamValues[1]);
                                     }
                                 }
 
@@ -274,17 +274,17 @@ namespace TalvaBex.Helpers
                             {
                                 // This runs whether or not the id parse succeeded, so the raw text
                                 // is always kept as the item value, including for stream ids.
-                                curentConfigurationItem!.ParameterValue = configurationParameters[1];
+                                currentConfigurationItem!.ParameterValue = configurationParameters[1];
                             }
 
                             break;
 
                         case "maxvalue":
-                            curentConfigurationItem!.ParameterMaxValue = configurationParameters[1];
+                            currentConfigurationItem!.ParameterMaxValue = configurationParameters[1];
                             break;
 
                         case "minvalue":
-                            curentConfigurationItem!.ParameterMinValue = configurationParameters[1];
+                            currentConfigurationItem!.ParameterMinValue = configurationParameters[1];
                             break;
                     } //end switch
                 }
@@ -317,17 +317,17 @@ namespace TalvaBex.Helpers
                 string[] configurationLines = configurationFile.Split(new char[] { '\r', '\n' });
 
                 /// параметр для хранения текущей группы
-                StreamConfigurationItem? curentConfigurationItem = null;
+                StreamConfigurationItem? currentConfigurationItem = null;
 
-                foreach (string strIndex in configurationLines)
+                foreach (string configurationLine in configurationLines)
                 {
-                    if (strIndex == null)
+                    if (configurationLine == null)
                         continue;
 
-                    if (strIndex.StartsWith("#"))
+                    if (configurationLine.StartsWith("#"))
                         continue;
 
-                    string[] configurationParameters = strIndex.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] configurationParameters = configurationLine.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
                     if (configurationParameters.Length != 2)
                         continue;
 
@@ -335,32 +335,32 @@ namespace TalvaBex.Helpers
                     {
                         //Считываем имя отдельного элемента конфигурации
                         case "name":
-                            curentConfigurationItem = new StreamConfigurationItem(configurationParameters[1]);
-                            result.Add(curentConfigurationItem);
+                            currentConfigurationItem = new StreamConfigurationItem(configurationParameters[1]);
+                            result.Add(currentConfigurationItem);
                             break;
 
                         case "type":
-                            curentConfigurationItem!.ParameterType = configurationParameters[1];
+                            currentConfigurationItem!.ParameterType = configurationParameters[1];
                             break;
 
                         case "group":
                             //Установка имени группы для текущего итема конфигурации, для того что бы UI мог нормально сгруппировать все
-                            curentConfigurationItem!.ParameterGroupName = configurationParameters[1];
+                            currentConfigurationItem!.ParameterGroupName = configurationParameters[1];
                             break;
 
                         case "units":
-                            curentConfigurationItem!.MeasureUnitName = configurationParameters[1];
+                            currentConfigurationItem!.MeasureUnitName = configurationParameters[1];
                             break;
 
                         case "value":
-                            curentConfigurationItem!.ParameterValue = configurationParameters[1];
+                            currentConfigurationItem!.ParameterValue = configurationParameters[1];
                             break;
 
                         case "maxvalue":
-                            curentConfigurationItem!.ParameterMaxValue = configurationParameters[1];
+                            currentConfigurationItem!.ParameterMaxValue = configurationParameters[1];
                             break;
                         case "minvalue":
-                            curentConfigurationItem!.ParameterMinValue = configurationParameters[1];
+                            currentConfigurationItem!.ParameterMinValue = configurationParameters[1];
                             break;
                     } //end switch
                 }

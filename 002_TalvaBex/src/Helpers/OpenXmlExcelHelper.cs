@@ -9,8 +9,7 @@ namespace TalvaBex.Helpers
     {
         public static string GetCellReference(int columnIndex, int rowIndex)
         {
-            string cellReference = GetColumnName(columnIndex) + rowIndex.ToString();
-            return cellReference;
+            return GetColumnName(columnIndex) + rowIndex.ToString();
         }
 
         /// <summary>

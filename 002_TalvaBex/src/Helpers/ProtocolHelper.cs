@@ -62,15 +62,15 @@ namespace TalvaBex.Helpers
             return false;
         }
 
-        public static byte[] GetPackage(byte[] buffer, int protocolPreableStartIndex, int bufferDataWriteIndex)
+        public static byte[] GetPackage(byte[] buffer, int protocolPreambleStartIndex, int bufferDataWriteIndex)
         {
-            int protocolAvailableLength = bufferDataWriteIndex - protocolPreableStartIndex;
+            int protocolAvailableLength = bufferDataWriteIndex - protocolPreambleStartIndex;
 
             // Needs the length field and the byte after it before the length can be read.
             if (protocolAvailableLength < PackagePreambleLength - 2)
                 return null;
 
-            var payloadLength = GetUInt16(buffer, protocolPreableStartIndex + 5);
+            var payloadLength = GetUInt16(buffer, protocolPreambleStartIndex + 5);
             if (protocolAvailableLength < PackagePreambleLength - 2 + payloadLength)
                 return null;
 
@@ -78,7 +78,7 @@ namespace TalvaBex.Helpers
             // the end of the counted span is not copied.
             int resultlength = payloadLength - 1;
             var result = new byte[resultlength];
-            Array.Copy(buffer, protocolPreableStartIndex + ProtocolHelper.PackagePreambleLength - 1, result, 0, resultlength);
+            Array.Copy(buffer, protocolPreambleStartIndex + ProtocolHelper.PackagePreambleLength - 1, result, 0, resultlength);
 
             return result;
         }
@@ -87,7 +87,7 @@ namespace TalvaBex.Helpers
         {
             // Length is data length + 1, matching GetPackage; data longer than 65534 bytes wraps
             // the length field.
-            var len = GetBytes((ushort)(data.Length + 1));
+            var lengthBytes = GetBytes((ushort)(data.Length + 1));
             // Only eight header bytes are written here, so data is expected to start with its own
             // command byte.
             var result = new byte[data.Length + 8];
@@ -96,8 +96,8 @@ namespace TalvaBex.Helpers
             result[2] = PREAMBLE_2;
             result[3] = PREAMBLE_3;
             result[4] = DIVIDER;
-            result[5] = len[0];
-            result[6] = len[1];
+            result[5] = lengthBytes[0];
+            result[6] = lengthBytes[1];
             result[7] = DIVIDER;
             data.CopyTo(result, 8);
             return result;
@@ -153,8 +153,7 @@ namespace TalvaBex.Helpers
             if (!BitConverter.IsLittleEndian)
                 Array.Reverse(valueBytes);
 
-            var value = BitConverter.ToUInt16(valueBytes, 0);
-            return value;
+            return BitConverter.ToUInt16(valueBytes, 0);
         }
 
         public static uint GetUInt32(byte[] data, int index = 0)
@@ -166,8 +165,7 @@ namespace TalvaBex.Helpers
             if (!BitConverter.IsLittleEndian)
                 Array.Reverse(valueBytes);
 
-            var value = BitConverter.ToUInt32(valueBytes, 0);
-            return value;
+            return BitConverter.ToUInt32(valueBytes, 0);
         }
 
         public static int GetInt16(byte[] data, int index = 0)
@@ -179,8 +177,7 @@ namespace TalvaBex.Helpers
             if (!BitConverter.IsLittleEndian)
                 Array.Reverse(valueBytes);
 
-            var value = BitConverter.ToInt16(valueBytes, 0);
-            return value;
+            return BitConverter.ToInt16(valueBytes, 0);
         }
 
         public static int GetInt32(byte[] data, int index = 0)
@@ -192,8 +189,7 @@ namespace TalvaBex.Helpers
             if (!BitConverter.IsLittleEndian)
                 Array.Reverse(valueBytes);
 
-            var value = BitConverter.ToInt32(valueBytes, 0);
-            return value;
+            return BitConverter.ToInt32(valueBytes, 0);
         }
 
         public static float GetFloat(byte[] data, int index = 0)
@@ -205,8 +201,7 @@ namespace TalvaBex.Helpers
             if (!BitConverter.IsLittleEndian)
                 Array.Reverse(bytes);
 
-            var value = BitConverter.ToSingle(bytes, 0);
-            return value;
+            return BitConverter.ToSingle(bytes, 0);
         }
 
         public static DateTime GetUnixTime(byte[] data)
