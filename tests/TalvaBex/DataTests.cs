@@ -32,8 +32,8 @@ namespace Tests.TalvaBex
         {
             byte[] packed = GZipCompression.CompressData(Text);
             Assert.Equal(new byte[] { 0x1f, 0x8b }, packed.Take(2));
-            Assert.Equal(Text, GZipCompression.DecopmressData(packed));
-            Assert.Null(GZipCompression.DecopmressData(new byte[] { 1, 2, 3 }));
+            Assert.Equal(Text, GZipCompression.DecompressData(packed));
+            Assert.Null(GZipCompression.DecompressData(new byte[] { 1, 2, 3 }));
         }
 
         [Fact]

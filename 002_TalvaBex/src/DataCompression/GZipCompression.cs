@@ -40,7 +40,7 @@ namespace TalvaBex.DataCompression
             return output;
         }
 
-        public static byte[] DecopmressData(byte[] data)
+        public static byte[] DecompressData(byte[] data)
         {
             var output = Array.Empty<byte>();
             if (data == null) return output;

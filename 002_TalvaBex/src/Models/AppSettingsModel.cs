@@ -16,26 +16,24 @@ namespace TalvaBex.Models
         /// </summary>
         public static explicit operator AppSettings(AppSettingsModel appSettingsModel)
         {
-            AppSettings appSettings = new AppSettings()
+            return new AppSettings()
             {
                 Storage = appSettingsModel.Storage,
                 Hub = appSettingsModel.Hub,
                 View = appSettingsModel.View,
                 Connection = appSettingsModel.Connection
             };
-            return appSettings;
         }
 
         public static explicit operator AppSettingsModel(AppSettings appSettings)
         {
-            AppSettingsModel appSettingsModel = new AppSettingsModel()
+            return new AppSettingsModel()
             {
                 Storage = appSettings.Storage,
                 Hub = appSettings.Hub,
                 View = appSettings.View,
                 Connection = appSettings.Connection
             };
-            return appSettingsModel;
         }
     }
 }

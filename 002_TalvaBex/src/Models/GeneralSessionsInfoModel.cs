@@ -50,8 +50,8 @@ namespace TalvaBex.Models
         /// </summary>
         public static explicit operator GeneralSessionsInfo(GeneralSessionsInfoModel genSessionInfoModel)
         {
-            // Decompress global data decompress
-            byte[] decompressed = GZipCompression.DecopmressData(genSessionInfoModel.ExtraData);
+            // Decompress global data
+            byte[] decompressed = GZipCompression.DecompressData(genSessionInfoModel.ExtraData);
             // convert to string; data that does not decompress (null) is read as no text
             string str = Encoding.UTF8.GetString(decompressed ?? Array.Empty<byte>());
             // deserialize
@@ -66,7 +66,7 @@ namespace TalvaBex.Models
 
             }
 
-            GeneralSessionsInfo generalSessionsInfo = new GeneralSessionsInfo()
+            return new GeneralSessionsInfo()
             {
                 GUIVersion = genSessionInfoModel.GUIVersion,
                 FirmwareVersion = genSessionInfoModel.FirmwareVersion,
@@ -76,17 +76,16 @@ namespace TalvaBex.Models
                 FileDate = genSessionInfoModel.FileDate,
                 ExtraData = universalBoardSettings
             };
-            return generalSessionsInfo;
         }
 
         public static explicit operator GeneralSessionsInfoModel(GeneralSessionsInfo genSessionInfo)
         {
             // A null list serialises as "null", and reading that back also gives null.
             string str = JsonConvert.SerializeObject(genSessionInfo.ExtraData);
-            byte[] compressedData = Encoding.UTF8.GetBytes(str);
-            var compressedBoardSettings = GZipCompression.CompressData(compressedData);
+            byte[] serializedData = Encoding.UTF8.GetBytes(str);
+            var compressedBoardSettings = GZipCompression.CompressData(serializedData);
 
-            GeneralSessionsInfoModel generalSessionsInfoM = new GeneralSessionsInfoModel()
+            return new GeneralSessionsInfoModel()
             {
                 GUIVersion = genSessionInfo.GUIVersion.ToString(),
                 FirmwareVersion = genSessionInfo.FirmwareVersion.ToString(),
@@ -96,7 +95,6 @@ namespace TalvaBex.Models
                 FileDate = genSessionInfo.FileDate,
                 ExtraData = compressedBoardSettings,
             };
-            return generalSessionsInfoM;
         }
     }
 }

@@ -158,7 +158,7 @@ public class SessionInfoModel
     /// </summary>
     public static explicit operator SessionInfo(SessionInfoModel sessionInfoModel)
     {
-        var info = new SessionInfo
+        return new SessionInfo
         {
             AnalogModuleId = sessionInfoModel.AnalogModuleId,
             StreamId = sessionInfoModel.StreamId,
@@ -187,7 +187,6 @@ public class SessionInfoModel
             UnsensibleBits = sessionInfoModel.UnsensibleBits,
             Commentary = sessionInfoModel.Commentary
         };
-        return info;
     }
 
     /// <summary>
@@ -195,7 +194,7 @@ public class SessionInfoModel
     /// </summary>
     public static explicit operator SessionInfoModel(SessionInfo sessionInfo)
     {
-        var info = new SessionInfoModel
+        return new SessionInfoModel
         {
             AnalogModuleId = sessionInfo.AnalogModuleId,
             StreamId = sessionInfo.StreamId,
@@ -228,6 +227,5 @@ public class SessionInfoModel
             UnsensibleBits = sessionInfo.UnsensibleBits,
             Commentary = sessionInfo.Commentary
         };
-        return info;
     }
 }
