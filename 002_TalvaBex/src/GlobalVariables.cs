@@ -16,7 +16,7 @@ namespace TalvaBex
         }
 
         private static bool isOpenGlReady;
-        private static AppSettings applicatonSettings;
+        private static AppSettings applicationSettings;
         private static Dispatcher? dispatcher;
 
         public static bool IsOpenGlReady
@@ -30,8 +30,8 @@ namespace TalvaBex
         public static AppSettings ApplicationSettings
         {
             // Falls back to AppSettings.Default on first read, and again after null is assigned.
-            get => applicatonSettings ?? (applicatonSettings = AppSettings.Default);
-            set => applicatonSettings = value;
+            get => applicationSettings ?? (applicationSettings = AppSettings.Default);
+            set => applicationSettings = value;
         }
 
         public static GeneralSessionsInfo? GeneralSessionsInfo

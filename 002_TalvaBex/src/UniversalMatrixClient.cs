@@ -374,8 +374,7 @@ public class UniversalMatrixClient : MatrixClient, IDisposable
 
                 try
                 {
-                    FilterType filterType = (FilterType)Convert.ToInt32(BoardConfiguration[analogModuleId, streamId][BoardConfigurationsHelper.ConfigKeyFilterType].ParameterValue);
-                    sessionInfo.FilterType = filterType;
+                    sessionInfo.FilterType = (FilterType)Convert.ToInt32(BoardConfiguration[analogModuleId, streamId][BoardConfigurationsHelper.ConfigKeyFilterType].ParameterValue);
                 }
                 catch
                 {
@@ -1042,8 +1041,7 @@ public class UniversalMatrixClient : MatrixClient, IDisposable
         }
         else
         {
-            UniversalMatrixFileData fileData;
-            fileData = listFilesToReadTask[0];
+            UniversalMatrixFileData fileData = listFilesToReadTask[0];
             ReadFileData(fileData);
             // The task is removed after the request is sent, so the head of the queue is the file
             // whose response is awaited.

@@ -67,8 +67,7 @@ public class BoardConfiguration : IEnumerable<BoardConfigurationItem>
     {
         get
         {
-            var configurationItem = listConfigurationItems.Find(li => li.ParameterName == name);
-            return configurationItem;
+            return listConfigurationItems.Find(li => li.ParameterName == name);
         }
     }
 
@@ -92,18 +91,17 @@ public class BoardConfiguration : IEnumerable<BoardConfigurationItem>
             dataStr.AppendLine();
         }
 
-        var res = dataStr.ToString();
-        return res;
+        return dataStr.ToString();
     }
 
     public IEnumerator<BoardConfigurationItem> GetEnumerator()
     {
-        return ((IEnumerable<BoardConfigurationItem>)listConfigurationItems).GetEnumerator();
+        return listConfigurationItems.GetEnumerator();
     }
 
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
     {
-        return ((IEnumerable<BoardConfigurationItem>)listConfigurationItems).GetEnumerator();
+        return listConfigurationItems.GetEnumerator();
     }
 }
 
@@ -193,7 +191,7 @@ public class BoardConfigurationItem
         }
         else if (ParameterType == BoardConfigurationsHelper.ConfigFloatDataType)
         {
-            float f = System.Convert.ToSingle(parameterValue, CultureInfo.InvariantCulture);
+            float f = Convert.ToSingle(parameterValue, CultureInfo.InvariantCulture);
             this.ParameterValue = f.ToString(CultureInfo.InvariantCulture);
         }
         else if (ParameterType == BoardConfigurationsHelper.ConfigSequenceDataType)
@@ -211,13 +209,11 @@ public class BoardConfigurationItem
         }
         else if (ParameterType == BoardConfigurationsHelper.ConfigStringDataType)
         {
-            string v = (string)parameterValue;
-            this.ParameterValue = v;
+            this.ParameterValue = (string)parameterValue;
         }
         else if (ParameterType == BoardConfigurationsHelper.ConfigUintDataType)
         {
-            uint o = Convert.ToUInt32(parameterValue);
-            this.ParameterValue = o.ToString();
+            this.ParameterValue = Convert.ToUInt32(parameterValue).ToString();
         }
     }
 }

@@ -127,8 +127,7 @@ public class StreamConfiguration : List<StreamConfigurationItem>
         // assigned here.
         set
         {
-            var configName = value;
-            if (string.IsNullOrEmpty(configName) || configName == FrameConfigHelper.EmptyFrameProcessingConfigurationName)
+            if (string.IsNullOrEmpty(value) || value == FrameConfigHelper.EmptyFrameProcessingConfigurationName)
             {
                 EnablePcSideFrameProcessing = false;
             }
@@ -334,8 +333,7 @@ public class StreamConfiguration : List<StreamConfigurationItem>
     {
         get
         {
-            var configurationItem = Find(li => li.ParameterName == name);
-            return configurationItem;
+            return Find(li => li.ParameterName == name);
         }
     }
 
@@ -354,7 +352,6 @@ public class StreamConfiguration : List<StreamConfigurationItem>
             dataStr.AppendLine();
         }
 
-        var res = dataStr.ToString();
-        return res;
+        return dataStr.ToString();
     }
 }
