@@ -177,13 +177,11 @@ namespace TalvaBex.View.Cameras
         /// </summary>
         public Matrix4 GetViewMatrix(Vector3 target)
         {
-            Matrix4 viewMatrix = Matrix4.LookAt(Position, target, up);
-            return viewMatrix;
+            return Matrix4.LookAt(Position, target, up);
         }
         public Matrix4 GetViewMatrix(Vector3 target, Vector3 upVector)
         {
-            Matrix4 viewMatrix = Matrix4.LookAt(Position, target, upVector);
-            return viewMatrix;
+            return Matrix4.LookAt(Position, target, upVector);
         }
 
         public abstract Matrix4 GetViewMatrix();

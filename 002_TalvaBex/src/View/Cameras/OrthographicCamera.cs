@@ -73,8 +73,7 @@ namespace TalvaBex.View.Cameras
         public override Matrix4 GetProjectionMatrix()
         {
             // Bottom defaults to 1 and top to 0, so y grows downward, as in screen coordinates.
-            var projectionMatrix = Matrix4.CreateOrthographicOffCenter(leftValue, rightValue, bottom, top, near, far);
-            return projectionMatrix;
+            return Matrix4.CreateOrthographicOffCenter(leftValue, rightValue, bottom, top, near, far);
         }
 
         public override Matrix4 GetViewMatrix()

@@ -47,8 +47,7 @@ namespace TalvaBex.View.Cameras
         {
             // The perspective call needs near greater than 0 and far greater than near, and
             // AspectRatio must be positive.
-            var projectionMatrix = Matrix4.CreatePerspectiveFieldOfView(fov, AspectRatio, near, far);
-            return projectionMatrix;
+            return Matrix4.CreatePerspectiveFieldOfView(fov, AspectRatio, near, far);
         }
 
         public override Matrix4 GetViewMatrix()

@@ -34,7 +34,7 @@ namespace TalvaBex.View.Shaders
                 b = Convert.ToByte((Stop.B + Start.B) / 2);
                 a = Convert.ToByte((Stop.A + Start.A) / 2);
 
-                return new System.Windows.Media.Color { R = r, G = g, B = b, A = a };
+                return new Color { R = r, G = g, B = b, A = a };
             }
 
             // Clamps the input so pos stays within 0 to 1 and every channel fits in a byte.
@@ -49,7 +49,7 @@ namespace TalvaBex.View.Shaders
             b = Convert.ToByte(Start.B + (Stop.B - Start.B) * pos);
             a = Convert.ToByte(Start.A + (Stop.A - Start.A) * pos);
 
-            return new System.Windows.Media.Color { R = r, G = g, B = b, A = a };
+            return new Color { R = r, G = g, B = b, A = a };
         }
     }
 }

@@ -75,8 +75,7 @@ namespace TalvaBex.View.Shaders
         }
         public string GetInfoLog()
         {
-            string vertexInfoLog = GL.GetShaderInfoLog(gpuHandle);
-            return vertexInfoLog;
+            return GL.GetShaderInfoLog(gpuHandle);
         }
         static void CompileShader(int shader)
         {
