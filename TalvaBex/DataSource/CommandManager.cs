@@ -404,10 +404,8 @@ namespace TalvaBex.DataSource
         private void Event__CommandResponse__ResetJsonSettingsCommand( ACommand sender, object data )
         {
             resetJsonSettingsCommand.SetState( CommandState.Finished );
-            if( data is int )
+            if( data is int maximumFragmentSize )
             {
-                int maximumFragmentSize = ( int )data;
-
                 if( resetJsonSettingsCommand.WriteAutoStart )
                 {
                     // The fragment size has to be set before BytesLeft is read and the first
@@ -445,9 +443,8 @@ namespace TalvaBex.DataSource
             // The state must become Finished before SendWriteJsonSettings is called below, because
             // that method waits while the state is WaitingResponse.
             writeJsonSettingsCommand.SetState( CommandState.Finished );
-            if( data is bool )
+            if( data is bool completed )
             {
-                bool completed = ( bool )data;
                 if( completed )
                 {
                     if( writeJsonSettingsCommand.BytesLeft > 0 )
@@ -494,9 +491,8 @@ namespace TalvaBex.DataSource
         private void Event__CommandResponse__ResetCalibrationTableCommand( ACommand sender, object data )
         {
             resetCalibrationTableCommand.SetState( CommandState.Finished );
-            if( data is int[] )
+            if( data is int[] infoArray )
             {
-                int[] infoArray = data as int[];
                 int maximumFragmentSize = infoArray[0];
                 int intensityDataResolution = infoArray[1];
 
@@ -573,9 +569,8 @@ namespace TalvaBex.DataSource
             // This is reset first because SendWriteCalibrationTable waits while the state is
             // WaitingResponse.
             writeCalibrationTableCommand.SetState( CommandState.Finished );
-            if( data is bool )
+            if( data is bool completed )
             {
-                bool completed = ( bool )data;
                 if( completed )
                 {
                     if( writeCalibrationTableCommand.BytesLeft > 0 )
@@ -605,9 +600,8 @@ namespace TalvaBex.DataSource
         private void Event__CommandResponse__WriteCalibrationStatusCommand( ACommand sender, object data )
         {
             writeCalibrationStatusCommand.SetState( CommandState.Finished );
-            if( data is bool )
+            if( data is bool completed )
             {
-                bool completed = ( bool )data;
                 if( completed )
                 {
                     OnCommmandResultObtained( CommandType.WriteCalibrationStatus, CommandResultType.Response, data );

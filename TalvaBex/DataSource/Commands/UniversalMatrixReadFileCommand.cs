@@ -96,14 +96,13 @@ namespace TalvaBex.DataSource.Commands
                     break;
             }
 
-            byte[] result = new byte[]
+            return new byte[]
                                 {
                                 IdUniversalMatrixReadFileCommand,
                                 AnalogModuleId, 
                                 StreamId,
                                 fileTypeByte
                                 };
-            return result;
         }
 
         #region Response

@@ -75,9 +75,9 @@ namespace TalvaBex.DataStorage.File
                                 // FileData is already parsed when an earlier pass or session
                                 // filled it; otherwise the raw bytes are parsed and each stream
                                 // entry is attached to the global configuration.
-                                if (found.FileData is UniversalBoardConfiguration)
+                                if (found.FileData is UniversalBoardConfiguration foundConfiguration)
                                 {
-                                    globalConfiguration = found.FileData as UniversalBoardConfiguration;
+                                    globalConfiguration = foundConfiguration;
                                 }
                                 else
                                 {
