@@ -833,10 +833,10 @@ public class UniversalMatrixClient : MatrixClient, IDisposable
         ClearTemplatesFiles();
         ClearFrameConfigurations();
 
-        UniversalMatrixFileData fileDataWribeTask = new UniversalMatrixFileData(
+        UniversalMatrixFileData globalSettingsReadTask = new UniversalMatrixFileData(
             DataContentType.GlobalSettings, DataOperationType.Read);
 
-        listFilesToReadTask.Add(fileDataWribeTask);
+        listFilesToReadTask.Add(globalSettingsReadTask);
 
         StartDataReading();
     }

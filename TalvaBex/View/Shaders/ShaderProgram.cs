@@ -142,10 +142,10 @@ namespace TalvaBex.View.Shaders
 
         public string GetInfoLog()
         {
-            var numArray = new int[1];
-            GL.GetProgram(this.gpuHandle, GetProgramParameterName.InfoLogLength, numArray);
+            var infoLogLength = new int[1];
+            GL.GetProgram(this.gpuHandle, GetProgramParameterName.InfoLogLength, infoLogLength);
 
-            var length = numArray[0];
+            var length = infoLogLength[0];
 
             var stringBuilder = new StringBuilder(length);
             GL.GetProgramInfoLog(this.gpuHandle, length, out _, out var program);
