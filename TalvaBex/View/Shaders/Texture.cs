@@ -50,13 +50,13 @@ namespace TalvaBex.View.Shaders
         /// Makes no GL calls, so it works without a current context. The size is read from the
         /// bitmap here, so a null bitmap throws at this point.
         /// </summary>
-        public Texture(Bitmap bitmap, TextureUnit selecltedTextureUnit)
+        public Texture(Bitmap bitmap, TextureUnit selectedTextureUnit)
         {
             this.gpuHandle = 0;
             this.BitmapImage = bitmap;
             this.width = bitmap.Width;
             this.height = bitmap.Height;
-            this.textureUnit = selecltedTextureUnit;
+            this.textureUnit = selectedTextureUnit;
         }
 
         [HandleProcessCorruptedStateExceptions]
