@@ -214,9 +214,9 @@ public class UniversalMatrixClient : MatrixClient, IDisposable
     /// <param name="data"></param>
     private void OnResponse_UniversalMatrixWriteFileCommand(object data)
     {
-        if (data is bool isDataWriten)
+        if (data is bool isDataWritten)
         {
-            CompleteDataWriting(isDataWriten);
+            CompleteDataWriting(isDataWritten);
         }
     }
     
@@ -262,10 +262,10 @@ public class UniversalMatrixClient : MatrixClient, IDisposable
     /// <param name="data"></param>
     private void OnResponse_UniversalMatrixWriteGlobalConfigurationCommand(object data)
     {
-        if (data is not bool isConfigurationWriten) return;
-        if (isConfigurationWriten)
+        if (data is not bool isConfigurationWritten) return;
+        if (isConfigurationWritten)
         {
-            CompleteDataWriting(isConfigurationWriten);
+            CompleteDataWriting(isConfigurationWritten);
         }
         else
         {
@@ -770,27 +770,27 @@ public class UniversalMatrixClient : MatrixClient, IDisposable
     /// <param name="data"></param>
     private void OnResponse_InfoMessageCommand(object data)
     {
-        if (data is BoardInfoMessage boardInfoMessaage)
+        if (data is BoardInfoMessage boardInfoMessage)
         {
-            if (string.IsNullOrEmpty(boardInfoMessaage.Message))
+            if (string.IsNullOrEmpty(boardInfoMessage.Message))
             {
                 return;
             }
 
             // Log-file level messages are dropped here; status-line and None messages are shown
             // only while not stopped.
-            if (boardInfoMessaage.BoardMessagesOutputLevel == MessageOutputLevel.LogFile)
+            if (boardInfoMessage.BoardMessagesOutputLevel == MessageOutputLevel.LogFile)
             {
             }
-            else if (boardInfoMessaage.BoardMessagesOutputLevel == MessageOutputLevel.None ||
-                     boardInfoMessaage.BoardMessagesOutputLevel == MessageOutputLevel.StatusLine)
+            else if (boardInfoMessage.BoardMessagesOutputLevel == MessageOutputLevel.None ||
+                     boardInfoMessage.BoardMessagesOutputLevel == MessageOutputLevel.StatusLine)
             {
                 if (State == DeviceState.Stopped)
                 {
                     return;
                 }
 
-                ShowStatusMessage(boardInfoMessaage.Message, "", boardInfoMessaage.BoardMessagesOutputLevel);
+                ShowStatusMessage(boardInfoMessage.Message, "", boardInfoMessage.BoardMessagesOutputLevel);
             }
         }
     }

@@ -13,7 +13,7 @@ namespace TalvaBex.DataBuffer
         private int readIndex = 0;
         private int writeIndex = 0;
         private int bufferFreeSpace = 0;
-        private readonly bool enableOwerwriting = false;
+        private readonly bool enableOverwriting = false;
         public bool IsBufferFull { get { return isBufferFull; } }
         public int DataLenghtInBuffer => bufferLength - bufferFreeSpace;
         public int BufferLength
@@ -31,10 +31,10 @@ namespace TalvaBex.DataBuffer
         private int bufferEndIndex = 0;
         private bool isBufferFull = false;
 
-        public CycleBuffer(int bufferLength, bool enableOwerwriting = false)
+        public CycleBuffer(int bufferLength, bool enableOverwriting = false)
         {
             BufferLength = bufferLength;
-            this.enableOwerwriting = enableOwerwriting;
+            this.enableOverwriting = enableOverwriting;
         }
         /// <summary>
         ///     Вернуть индексы чтения и записи к началу циклического буфера
@@ -53,7 +53,7 @@ namespace TalvaBex.DataBuffer
             {
                 // When overwriting a full buffer, readIndex moves along with writeIndex, so it
                 // always marks the oldest data.
-                if (bufferFreeSpace > 0 || enableOwerwriting)
+                if (bufferFreeSpace > 0 || enableOverwriting)
                 {
                     internalData[writeIndex] = data[i];
                     writeIndex++;
@@ -77,7 +77,7 @@ namespace TalvaBex.DataBuffer
 
         public void PutDataToBuffer(T data)
         {
-            if (bufferFreeSpace > 0 || enableOwerwriting)
+            if (bufferFreeSpace > 0 || enableOverwriting)
             {
                 internalData[writeIndex] = data;
                 writeIndex++;

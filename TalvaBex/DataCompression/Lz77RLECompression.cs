@@ -45,7 +45,7 @@ namespace TalvaBex.DataCompression
         /// </summary>
         private void InitializeDictionary()
         {
-            dictionaryBuffer = new(dictionarySize, enableOwerwriting:true);
+            dictionaryBuffer = new(dictionarySize, enableOverwriting:true);
             for (var i = 0; i < dictionarySize; i++)
             {
                 if (i < initialDictionaryData.Length)
@@ -70,15 +70,15 @@ namespace TalvaBex.DataCompression
             {
                 while (inputDataIndex < data.Length)
                 {
-                    var dataAvalable = false;
+                    var dataAvailable = false;
                     // Tries the longest fragment first and shortens it down to
                     // minimalDataFragmentLength, so the first match found is the longest one.
                     var fragmentLength = maximalDataFragmentLength;
                     do
                     {
                         int dictionaryDepth;
-                        dataAvalable = FindPhraseInDictionary(fragmentLength, inputDataIndex, data, out dictionaryDepth);
-                        if (dataAvalable)
+                        dataAvailable = FindPhraseInDictionary(fragmentLength, inputDataIndex, data, out dictionaryDepth);
+                        if (dataAvailable)
                         {
                             WriteData(fragmentLength, dictionaryDepth, data, ref inputDataIndex, outputData, ref outputDataIndex,
                                 ref compressedDataSize);
@@ -88,7 +88,7 @@ namespace TalvaBex.DataCompression
                         fragmentLength--;
                     } while (fragmentLength >= minimalDataFragmentLength);
 
-                    if (!dataAvalable)
+                    if (!dataAvailable)
                     {
                         // With no dictionary match, up to maximalDataFragmentLength bytes go out
                         // as a literal record with depth 0.

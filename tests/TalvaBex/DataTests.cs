@@ -131,7 +131,7 @@ namespace Tests.TalvaBex
             Assert.Equal(0, buffer.DataLenghtInBuffer);
             Assert.Equal(0, buffer.GetValueFromBuffer());
 
-            var ring = new CycleBuffer<int>(3, enableOwerwriting: true);
+            var ring = new CycleBuffer<int>(3, enableOverwriting: true);
             ring.PutDataArrayToBuffer(new[] { 1, 2, 3, 4, 5 });
             Assert.Equal(new[] { 3, 4, 5 }, ring.GetDataCopyFromBuffer());
             ring.PutDataToBuffer(6);
