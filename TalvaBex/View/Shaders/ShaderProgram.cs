@@ -148,10 +148,10 @@ namespace TalvaBex.View.Shaders
             var length = infoLogLength[0];
 
             var stringBuilder = new StringBuilder(length);
-            GL.GetProgramInfoLog(this.gpuHandle, length, out _, out var program);
-            stringBuilder.Append(program);
+            GL.GetProgramInfoLog(this.gpuHandle, length, out _, out var infoLog);
+            stringBuilder.Append(infoLog);
 
-            return (stringBuilder.ToString());
+            return stringBuilder.ToString();
         }
 
         public void UseProgram()

@@ -132,7 +132,7 @@ namespace TalvaBex.View.Shaders
         /// </summary>
         public static Texture LoadTextureFromDisk(string textureId, string path, TextureUnit selectedTextureUnit = TextureUnit.Texture0)
         {
-            Texture Tex = null;
+            Texture texture = null;
             try
             {
                 if (string.IsNullOrEmpty(path))
@@ -142,19 +142,19 @@ namespace TalvaBex.View.Shaders
                 else
                 {
                     // Load the image; it is uploaded to the GFX card by InitializeTexture
-                    Bitmap BitmapImage = new Bitmap(path);
+                    Bitmap bitmap = new Bitmap(path);
 
-                    Tex = new Texture(BitmapImage, selectedTextureUnit);
+                    texture = new Texture(bitmap, selectedTextureUnit);
 
                 }
             }
             catch (Exception ex)
             {
-                Tex = null;
+                texture = null;
                 Console.WriteLine("ERROR Texture loading " + ex.Message);
             }
 
-            return Tex;
+            return texture;
         }
 
         public void UseTexture(TextureUnit unit)
