@@ -11,7 +11,7 @@ namespace PluginSet
         /// <summary>
         /// 插件按钮（Button）
         /// </summary>
-        System.Windows.Controls.Button button { get; set; }
+        Button button { get; set; }
         /// <summary>
         /// 被操作矩阵分量1（Viewer）
         /// </summary>
