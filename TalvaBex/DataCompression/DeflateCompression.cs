@@ -63,7 +63,6 @@ namespace TalvaBex.DataCompression
                 // enlarges it when the data does not fit.
                 var dataBuffer = new byte[data.Length + 10240];
                 var readDataLength = ReadAllBytesFromStream(deflateStream, ref dataBuffer);
-                var i = readDataLength;
                 output = new byte[readDataLength];
                 Array.Copy(dataBuffer, 0, output, 0, readDataLength);
                 deflateStream.Close();

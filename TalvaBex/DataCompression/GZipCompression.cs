@@ -55,7 +55,6 @@ namespace TalvaBex.DataCompression
                 // back by ref.
                 var dataBuffer = new byte[data.Length + 10240];
                 var readDataLength = ReadAllBytesFromStream(gzipStream, ref dataBuffer);
-                var i = readDataLength;
                 output = new byte[readDataLength];
                 Array.Copy(dataBuffer, 0, output, 0, readDataLength);
             }
